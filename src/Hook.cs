@@ -1,0 +1,26 @@
+using System.Linq;
+using UnityEngine;
+
+namespace SeltaVel.StrategicAi
+{
+    /// <summary>
+    /// There's no reason to have a class for this, but I just like the idea of a trivial method you can call to debug
+    /// pdb things.
+    /// </summary>
+    public static class Hook
+    {
+        /// <summary>
+        /// Just a method so that I can put a debug pause when I attach the debugger. Basically it prevents the game
+        /// from starting up too quickly to attach the debugger.
+        /// </summary>
+        public static string MethodToTryAndGetDebugSymbolsLoaded()
+        {
+            // The locals and product are never used. Only the returned text matters to callers.
+            var text = "Hello Symbols";
+            var first = 1;
+            var second = 2;
+            var product = first * second;
+            return text;
+        }
+    }
+}
