@@ -290,6 +290,7 @@ namespace SeltaVel.StrategicAi
 
         public static void AddDebugText(string str)
         {
+            _debugString += str + Environment.NewLine;
         }
 
         public void Dispose()

@@ -1,10 +1,6 @@
 using SeltaVel.Core.Help;
 using SeltaVel.Core.Id;
-using SeltaVel.Core.Id.Interfaces;
-using SeltaVel.Core.Serialisation.Parameters.Prototypes;
 using SeltaVel.Core.Types;
-using SeltaVel.StrategicAi.AIWorld.Pathfinding.Node;
-using SeltaVel.StrategicAi.Enums;
 using SeltaVel.StrategicAi.Tiles;
 using SeltaVel.StrategicAi.WorkerObjectsAndInterfaces;
 using Newtonsoft.Json;

@@ -1,8 +1,6 @@
 using SeltaVel.Core.Help;
 using SeltaVel.Core.Id;
-using SeltaVel.Core.Serialisation.Parameters.Prototypes;
 using SeltaVel.Core.Types;
-using SeltaVel.StrategicAi.StrategicResource;
 using SeltaVel.StrategicAi.Tiles;
 using SeltaVel.StrategicAi.WorkerObjectsAndInterfaces;
 using Newtonsoft.Json;

@@ -1,6 +1,4 @@
 using Newtonsoft.Json;
-using SeltaVel.Core.Serialisation;
-using SeltaVel.Core.Serialisation.Parameters.Prototypes;
 using SeltaVel.Core.Types;
 
 namespace SeltaVel.StrategicAi.Building

@@ -1,9 +1,4 @@
-using SeltaVel.Core.Serialisation.Parameters.Prototypes;
 using SeltaVel.StrategicAi.WorkerObjectsAndInterfaces;
-using SeltaVel.Ui.Displayer;
-using SeltaVel.Ui.Displayer.Types;
-using SeltaVel.Ui.Tables;
-using SeltaVel.Ui.Tables.Interfaces;
 using Newtonsoft.Json;
 
 namespace SeltaVel.StrategicAi.ResourceManagement

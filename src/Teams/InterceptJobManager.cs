@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using SeltaVel.Core.Help;
 using SeltaVel.StrategicAi.AIWorld;
 using SeltaVel.StrategicAi.Combat;
-using SeltaVel.StrategicAi.Factions;
 using SeltaVel.StrategicAi.Jobs;
 using SeltaVel.StrategicAi.Jobs.JobOverrides;
 using SeltaVel.StrategicAi.Tiles;

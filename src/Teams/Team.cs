@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using SeltaVel.Core;
 using SeltaVel.Core.Id;
-using SeltaVel.Core.Serialisation;
 using SeltaVel.Core.Types;
 using SeltaVel.StrategicAi.AIWorld;
 using SeltaVel.StrategicAi.Assignments;
@@ -13,7 +12,6 @@ using SeltaVel.StrategicAi.Jobs;
 using SeltaVel.StrategicAi.Jobs.JobOverrides;
 using SeltaVel.StrategicAi.Jobs.JobOverrides.RepairStructures;
 using SeltaVel.StrategicAi.Jobs.JobOverrides.TransportBetweenStockpiles;
-using SeltaVel.StrategicAi.Logging;
 using SeltaVel.StrategicAi.Orders;
 using SeltaVel.StrategicAi.Profiling;
 using SeltaVel.StrategicAi.ResourceManagement;
@@ -21,7 +19,6 @@ using SeltaVel.StrategicAi.Tiles;
 using SeltaVel.StrategicAi.Workers;
 using SeltaVel.StrategicAi.WorkerObjectsAndInterfaces;
 using Newtonsoft.Json;
-using Pathfinding;
 using UnityEngine;
 
 namespace SeltaVel.StrategicAi.Teams

@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 using SeltaVel.Core.Id;
-using SeltaVel.Core.Logger;
 using SeltaVel.StrategicAi.WorkerObjectsAndInterfaces;
-using SeltaVel.StrategicAi.Logging;
 using Newtonsoft.Json;
 
 namespace SeltaVel.StrategicAi.Teams

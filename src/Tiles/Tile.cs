@@ -9,8 +9,6 @@ using SeltaVel.StrategicAi.Jobs.Utils;
 using SeltaVel.StrategicAi.Orders;
 using SeltaVel.StrategicAi.Teams;
 using SeltaVel.StrategicAi.WorkerObjectsAndInterfaces;
-using SeltaVel.StrategicAi.WorkerObjectsAndInterfaces.LeafTypes;
-using SeltaVel.StrategicAi.WorkerObjectsAndInterfaces.LeafTypes.Constructors;
 using Newtonsoft.Json;
 using UnityEngine;
 

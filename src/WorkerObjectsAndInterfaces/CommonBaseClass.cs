@@ -78,7 +78,7 @@ namespace SeltaVel.StrategicAi.WorkerObjectsAndInterfaces
         {
             switch (resourceType)
             {
-                case ResourceType.material:
+                case ResourceType.Material:
                     return CargoCapacityMaterial;
                 default:
                     // Only material has a cargo figure. Any other resource type throws.

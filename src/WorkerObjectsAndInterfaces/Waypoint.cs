@@ -1,5 +1,4 @@
 using SeltaVel.Core.Id;
-using SeltaVel.Core.Null;
 using SeltaVel.Core.Types;
 
 namespace SeltaVel.StrategicAi.WorkerObjectsAndInterfaces

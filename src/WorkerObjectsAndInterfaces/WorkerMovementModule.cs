@@ -4,7 +4,6 @@ using System.Linq;
 using SeltaVel.Core;
 using SeltaVel.Core.Collections;
 using SeltaVel.Core.Id;
-using SeltaVel.Core.Logger;
 using SeltaVel.Core.Types;
 using SeltaVel.StrategicAi.AIWorld;
 using SeltaVel.StrategicAi.Jobs.JobRequirementOverrides.Paths;
@@ -13,7 +12,6 @@ using SeltaVel.StrategicAi.Orders;
 using SeltaVel.StrategicAi.Storage;
 using SeltaVel.StrategicAi.Tiles;
 using Newtonsoft.Json;
-using Object = UnityEngine.Object;
 
 namespace SeltaVel.StrategicAi.WorkerObjectsAndInterfaces
 {

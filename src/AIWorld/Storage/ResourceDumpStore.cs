@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using SeltaVel.Core.Id;
-using SeltaVel.Core.Id.Interfaces;
 
 namespace SeltaVel.StrategicAi.AIWorld.Storage
 {

@@ -1,6 +1,5 @@
 using System;
 using SeltaVel.Core.Id;
-using SeltaVel.Core.Id.Interfaces;
 using SeltaVel.Core.Types;
 using Newtonsoft.Json;
 

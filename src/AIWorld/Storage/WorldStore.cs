@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Runtime.Serialization;
 using SeltaVel.Core.Id;
-using SeltaVel.Core.Id.Interfaces;
 using Newtonsoft.Json;
 
 namespace SeltaVel.StrategicAi.AIWorld.Storage

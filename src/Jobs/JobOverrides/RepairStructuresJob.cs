@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using SeltaVel.StrategicAi.AIWorld;
-using SeltaVel.Core.Returns;
 using SeltaVel.Core.Types;
 using SeltaVel.StrategicAi.Jobs.JobRequirementOverrides;
 using SeltaVel.StrategicAi.Jobs.JobRequirementOverrides.Paths;
@@ -14,7 +13,6 @@ using SeltaVel.StrategicAi.Tiles;
 using SeltaVel.StrategicAi.Building;
 using SeltaVel.StrategicAi.WorkerObjectsAndInterfaces;
 using Newtonsoft.Json;
-using SeltaVel.StrategicAi.PreSetTypes;
 
 namespace SeltaVel.StrategicAi.Jobs.JobOverrides
 {

@@ -1,14 +1,10 @@
 using System.Collections.Generic;
 using SeltaVel.Core;
-using SeltaVel.Core.Serialisation;
-using SeltaVel.Core.Serialisation.Parameters.Prototypes;
 using SeltaVel.StrategicAi.AIWorld;
 using SeltaVel.StrategicAi.ResourceManagement;
 using SeltaVel.StrategicAi.Teams;
 using SeltaVel.StrategicAi.Tiles;
 using Newtonsoft.Json;
-using Pathfinding;
-using UnityEngine.Assertions;
 
 namespace SeltaVel.StrategicAi.Jobs.JobOverrides.RepairStructures
 {

@@ -1,5 +1,4 @@
 using SeltaVel.Core;
-using SeltaVel.Core.Serialisation.Parameters.Prototypes;
 using SeltaVel.Core.Types;
 using SeltaVel.StrategicAi.AIWorld;
 using SeltaVel.StrategicAi.Jobs.Utils;

@@ -1,6 +1,5 @@
 using SeltaVel.StrategicAi.AIWorld;
 using SeltaVel.StrategicAi.Teams;
-using SeltaVel.StrategicAi.Teams.Profiles;
 using SeltaVel.StrategicAi.Tiles;
 using Newtonsoft.Json;
 
