@@ -261,7 +261,8 @@ namespace SeltaVel.StrategicAi.AIWorld
                 _tileCostArray = _tileCost.GetTileCosts();
             }
             _startTile = startNode.Tile;
-            double goalTileCost = _tileCostArray[_goal.Tile.IndexX, _goal.Tile.IndexY];
+            // With no cost object the goal tile costs nothing, as the tiles along the way do.
+            double goalTileCost = _tileCost != null ? _tileCostArray[_goal.Tile.IndexX, _goal.Tile.IndexY] : 0.0;
             _startCost = _startDistance;
             // Scales the last stretch by the goal tile's cost, e.g. an end distance of 3 on a tile
             // costing 10 gives 3 * 11 = 33.
