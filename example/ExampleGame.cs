@@ -134,7 +134,7 @@ namespace SeltaVel.StrategicAi.Example
             Ai.PostLoadInitiate(tiles, Get.Game.GetAsVersionObject());
             SetHqPositions();
             // Added after PostLoadInitiate: that call registers the builders of a loaded store.
-            Ai.AllBuilders.AddBuilder(new BuilderUnit(hq));
+            Ai.AllBuilders.AddBuilder(new BuilderUnit(hq, hq.Id));
             Ai.FinalPostLoad();
         }
 
@@ -350,25 +350,28 @@ namespace SeltaVel.StrategicAi.Example
         /// </summary>
         private void Spawn(BuildOrder order)
         {
-            IJobEvaluation item = order.ItemToBuild;
+            BuildableItemSpec spec = order.ItemToBuild.Spec;
             Worker builder = order.BuilderUnit.Worker;
             var worker = new Worker(order.Id, builder.Team)
             {
-                Name = item.Name,
+                Name = spec.Name,
                 Position = order.Dead ? order.DeadBlueprintsSpawnInfo.Position : builder.Position,
-                WorkerType = item.WorkerType,
-                TravelModes = item.TravelModes,
-                TopSpeed = item.TopSpeed,
-                Harvesting = item.Harvesting,
-                Repairing = item.Repairing,
-                CargoCapacityMaterial = item.CargoCapacityMaterial,
-                CampaignObjectiveUsage = item.CampaignObjectiveUsage,
+                WorkerType = spec.WorkerType,
+                TravelModes = spec.TravelModes,
+                TopSpeed = spec.TopSpeed,
+                Harvesting = spec.Harvesting,
+                Repairing = spec.Repairing,
+                CargoCapacityMaterial = spec.CargoCapacityMaterial,
+                MaterialProcurement = spec.MaterialProcurement,
+                Material = spec.MaterialProcurement,
+                MaterialCost = spec.MaterialCostStructureOnly,
+                CampaignObjectiveUsage = spec.CampaignObjectiveUsage,
                 BlockadingRange = 100,
                 IsDeadBlueprint = order.Dead,
             };
-            foreach (var force in item.CombatForces)
+            foreach (var force in spec.CombatForces)
                 worker.CombatForces.Add(new CombatForce { Id = new ObjectId(true), Health = force.Health, MaxHealth = force.MaxHealth, VsSlowAndLow = force.VsSlowAndLow, VsFastAndHigh = force.VsFastAndHigh, IsSlowAndLow = force.IsSlowAndLow, IsFastAndHigh = force.IsFastAndHigh });
-            builder.Material -= order.ItemToBuild.ResourceCostPlusResourceProcurementLevels.m;
+            builder.Material -= order.Dead ? spec.MaterialCostStructureOnly : spec.ResourceCostPlusResourceProcurementLevels.m;
             Ai.AllWorkers.Add(worker);
         }
     }
