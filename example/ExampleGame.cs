@@ -67,7 +67,7 @@ namespace SeltaVel.StrategicAi.Example
 
             Red = Ai.Teams.Add(new Team(world, new ObjectId(RedId), "Red"));
             Blue = Ai.Teams.Add(new Team(world, new ObjectId(BlueId), "Blue", false));
-            SetWar(Ai);
+            SetRelations(Ai);
             SetOwners(tiles, Red, Blue);
 
             world.ResourceZones.Add(new ResourceZone(new ObjectId(100), new Vector3d(1200, 0, 100), 1, 150)
@@ -177,7 +177,7 @@ namespace SeltaVel.StrategicAi.Example
 
             WorldTiles tiles = CreateTiles();
             SetOwners(tiles, Red, Blue);
-            SetWar(Ai);
+            SetRelations(Ai);
             Ai.PostLoadInitiate(tiles, Get.Game.GetAsVersionObject());
             SetHqPositions();
             Ai.FinalPostLoad();
@@ -245,12 +245,14 @@ namespace SeltaVel.StrategicAi.Example
         }
 
         /// <summary>
-        /// The relations object held by TeamStore; its pair entries are not saved, so this is set
-        /// again after loading.
+        /// Red and Blue at war. The relations are handed in again after loading, because the save
+        /// does not keep the pair entries.
         /// </summary>
-        private static void SetWar(ExecutionManager ai)
+        private static void SetRelations(ExecutionManager ai)
         {
-            ai.Teams.TeamRelationships.GetRelation(RedId, BlueId).AtWar = true;
+            var relations = new AllTeamRelations();
+            relations.GetRelation(RedId, BlueId).AtWar = true;
+            ai.Teams.SetTeamRelationships(relations);
         }
 
         private void SetHqPositions()
