@@ -356,7 +356,7 @@ namespace SeltaVel.StrategicAi.Example
             Worker builder = order.BuilderUnit.Worker;
             var worker = new Worker(order.Id, builder.Team)
             {
-                Name = spec.Name,
+                Name = $"{spec.Name} {order.Id}",
                 Position = order.Dead ? order.DeadBlueprintsSpawnInfo.Position : builder.Position,
                 WorkerType = spec.WorkerType,
                 TravelModes = spec.TravelModes,
