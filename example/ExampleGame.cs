@@ -139,9 +139,10 @@ namespace SeltaVel.StrategicAi.Example
         }
 
         /// <summary>
-        /// One game cycle: advance the time, run the AI, take its orders and apply them.
+        /// One game cycle: advance the time, run the AI, take its orders and, unless told not to,
+        /// apply them.
         /// </summary>
-        public AiExecutionReturn RunCycle()
+        public AiExecutionReturn RunCycle(bool applyOrders = true)
         {
             Cycle++;
             World.SetTime(World.Time + TimeStep);
@@ -153,7 +154,8 @@ namespace SeltaVel.StrategicAi.Example
                 throw new InvalidOperationException($"AI cycle {Cycle} failed", error);
 
             Ai.GenerateMoveOrders();
-            ApplyOrders(orders);
+            if (applyOrders)
+                ApplyOrders(orders);
             return orders;
         }
 

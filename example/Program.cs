@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using SeltaVel.StrategicAi.Orders;
 
 namespace SeltaVel.StrategicAi.Example
@@ -18,12 +19,12 @@ namespace SeltaVel.StrategicAi.Example
             try
             {
                 for (int i = 0; i < CyclesBeforeSave; i++)
-                    Print(game, game.RunCycle());
+                    Print(Console.Out, game, game.RunCycle());
 
                 string json = game.Save();
                 Console.WriteLine($"== Saved: {json.Length} characters; loading into a new ExecutionManager ==");
                 game.Load(json);
-                Print(game, game.RunCycle());
+                Print(Console.Out, game, game.RunCycle());
             }
             catch (InvalidOperationException e) when (e.InnerException != null)
             {
@@ -34,36 +35,36 @@ namespace SeltaVel.StrategicAi.Example
             return 0;
         }
 
-        public static void Print(ExampleGame game, AiExecutionReturn orders)
+        public static void Print(TextWriter output, ExampleGame game, AiExecutionReturn orders)
         {
-            Console.WriteLine($"== Cycle {game.Cycle}, time {game.World.Time} ==");
+            output.WriteLine($"== Cycle {game.Cycle}, time {game.World.Time} ==");
             foreach (var order in orders.MoveOrders)
             {
                 string target = order.OrderType == MoveOrderType.MoveToFleet ? $"worker {order.TargetFleetId}" : order.Position.ToString();
-                Console.WriteLine($"move      {order.Worker} ({order.Worker.CurrentJob?.GetType().Name ?? "no job"}) to {target}");
+                output.WriteLine($"move      {order.Worker} ({order.Worker.CurrentJob?.GetType().Name ?? "no job"}) to {target}");
             }
             for (int i = 0; i < orders.BuildingOrders.Count; i++)
             {
                 BuildOrder order = orders.BuildingOrders[i];
-                Console.WriteLine($"build     {order.ItemToBuild.Name} (id {order.Id}) by {order.BuilderUnit.Worker} for {order.Job.GetType().Name}{(order.Dead ? " as a dead blueprint" : "")}");
+                output.WriteLine($"build     {order.ItemToBuild.Name} (id {order.Id}) by {order.BuilderUnit.Worker} for {order.Job.GetType().Name}{(order.Dead ? " as a dead blueprint" : "")}");
             }
             for (int i = 0; i < orders.ResourceTransferOrders.Count; i++)
             {
                 ResourceTransferOrder order = orders.ResourceTransferOrders[i];
-                Console.WriteLine($"transfer  {order.Amount} {order.ResourceType} from {order.From} to {order.To}");
+                output.WriteLine($"transfer  {order.Amount} {order.ResourceType} from {order.From} to {order.To}");
             }
             foreach (var order in orders.SupplyGroupOrders)
-                Console.WriteLine($"supply    {order.Worker}: {order.SupplyType}");
+                output.WriteLine($"supply    {order.Worker}: {order.SupplyType}");
             for (int i = 0; i < orders.MaxSpeedOrders.Count; i++)
-                Console.WriteLine($"max speed worker {orders.MaxSpeedOrders[i].Worker}: {orders.MaxSpeedOrders[i].MaxSpeed}");
+                output.WriteLine($"max speed worker {orders.MaxSpeedOrders[i].Worker}: {orders.MaxSpeedOrders[i].MaxSpeed}");
             for (int i = 0; i < orders.CancelWaypointOrders.Count; i++)
-                Console.WriteLine($"cancel    {orders.CancelWaypointOrders[i].Worker} waypoint {orders.CancelWaypointOrders[i].WaypointId}");
+                output.WriteLine($"cancel    {orders.CancelWaypointOrders[i].Worker} waypoint {orders.CancelWaypointOrders[i].WaypointId}");
             for (int i = 0; i < orders.DestroyWorkerOrders.Count; i++)
-                Console.WriteLine($"destroy   worker {orders.DestroyWorkerOrders[i].Worker}");
+                output.WriteLine($"destroy   worker {orders.DestroyWorkerOrders[i].Worker}");
             foreach (var order in orders.WorkerDescriptions)
-                Console.WriteLine($"describe  {order.Worker}: {order.NewDescription.Replace("\n", " | ")}");
+                output.WriteLine($"describe  {order.Worker}: {order.NewDescription.Replace("\n", " | ")}");
             foreach (var line in (orders.DebugString ?? "").Split(Environment.NewLine, StringSplitOptions.RemoveEmptyEntries))
-                Console.WriteLine($"debug     {line}");
+                output.WriteLine($"debug     {line}");
         }
     }
 }
