@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Threading;
 using Newtonsoft.Json;
 using SeltaVel.Core.Constants;
 using SeltaVel.Core.Id;
@@ -148,7 +149,7 @@ namespace SeltaVel.StrategicAi.Example
             World.SetTime(World.Time + TimeStep);
 
             Ai.StartExecuting();
-            Ai.Complete();
+            SpinWait.SpinUntil(() => Ai.IsFinished);
             Exception error = Ai.TryGetExecutionReturn(out AiExecutionReturn orders);
             if (error != null)
                 throw new InvalidOperationException($"AI cycle {Cycle} failed", error);

@@ -31,7 +31,7 @@ namespace SeltaVel.StrategicAi.Orders
 		public bool Dead => DeadBlueprintsSpawnInfo != null;
 
 		[JsonProperty]
-		public Job Job { get; }
+		public Job Job { get; private set; }
 
 		public BuildOrder(ItemToBuild item, BuilderUnit builder, float score, Job job, DeadBlueprintsSpawnInfo deadBlueprintsSpawnInfo = null)
 		{
