@@ -62,23 +62,16 @@ namespace SeltaVel.Core
         }
 
         /// <summary>
-        /// Removes the invalid elements from the collection, then calls onRemoved, when given, for
-        /// each one.
+        /// Removes the invalid elements from the collection, calling onRemoved, when given, after
+        /// each removal.
         /// </summary>
         public static void RemoveInvalidElements(ICollection<T> collection, Action<T> onRemoved)
         {
-            List<T> invalid = new List<T>();
-            foreach (T item in collection)
-            {
-                if (!item.IsValid)
-                    invalid.Add(item);
-            }
-
-            foreach (T item in invalid)
+            CallOnInvalidElements(collection, item =>
             {
                 collection.Remove(item);
                 onRemoved?.Invoke(item);
-            }
+            });
         }
     }
 }
