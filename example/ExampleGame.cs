@@ -180,7 +180,6 @@ namespace SeltaVel.StrategicAi.Example
 
             WorldTiles tiles = CreateTiles();
             SetOwners(tiles, Red, Blue);
-            SetRelations(Ai);
             Ai.PostLoadInitiate(tiles, Get.Game.GetAsVersionObject());
             SetHqPositions();
             Ai.FinalPostLoad();
@@ -248,8 +247,7 @@ namespace SeltaVel.StrategicAi.Example
         }
 
         /// <summary>
-        /// Red and Blue at war. The relations are handed in again after loading, because the save
-        /// does not keep the pair entries.
+        /// Red and Blue at war.
         /// </summary>
         private static void SetRelations(ExecutionManager ai)
         {

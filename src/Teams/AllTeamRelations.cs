@@ -11,6 +11,7 @@ namespace SeltaVel.StrategicAi.Teams
         /// </summary>
         private class TeamRelations
         {
+            [JsonProperty]
             private Dictionary<int, TeamRelation> _relations = new Dictionary<int, TeamRelation>();
 
             public TeamRelation GetRelation(int teamIdInt)

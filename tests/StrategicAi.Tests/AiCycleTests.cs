@@ -126,6 +126,7 @@ namespace SeltaVel.StrategicAi.Tests
             Assert.Equal(Get.Game.GetAsVersionObject(), game.Ai.SavedVersion);
             Assert.Equal(before, game.Ai.AllWorkers.Workers.ToDictionary(w => w.Id.Id, w => $"{w.Position} {w.CurrentJob?.GetType().Name}"));
             Assert.True(game.Ai.AllBuilders.GetBuilder(new ObjectId(10), out _));
+            Assert.True(game.Red.IsAtWarWith(game.Blue) && game.Red.IsAlliedTo(game.Red));
             ExampleRun.RunCycle(game);
             Assert.IsType<HarvestJob>(ExampleRun.Worker(game, "Harvester").CurrentJob);
         }
