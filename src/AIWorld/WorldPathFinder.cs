@@ -298,7 +298,7 @@ namespace SeltaVel.StrategicAi.AIWorld
             _sw.Start();
             Finish(flag, result);
             _sw.Stop();
-            ExecutionManager.RunningInstance.PathfindingFinishTime += _sw.ElapsedTicks;
+            ExecutionManager.RunningInstance.PathfindingFinishTime += _sw.ElapsedMilliseconds;
         }
         /// <summary>
         /// Expands the best open node

@@ -36,7 +36,7 @@ namespace SeltaVel.StrategicAi.Combat
         {
             BattleResult battleResult;
 
-            // The key is built from id sums, not force state, so a hit can return a result
+            // The key is built from force ids, not force state, so a hit can return a result
             // computed before health changed within the age limit.
             if (!useCachedValues || !TryGetCachedBattleResult(attackers, defenders, useMovementRestrictions, timeLimit, attackerDamageMultiplier, out battleResult))
             {
@@ -453,41 +453,34 @@ namespace SeltaVel.StrategicAi.Combat
 
         private Key GetKey(List<ICombatWorker> attackers, List<ICombatWorker> defenders, bool useMovementRestrictions, float timeLimit, float attackerDamageMultiplier)
         {
-            // Adding 1 keeps keys with and without movement restrictions apart for the same
-            // forces.
-            if (useMovementRestrictions)
-                return new Key()
-                {
-                    AttackersHash = HashCombatWorkers(attackers),
-                    DefendersHash = HashCombatWorkers(defenders), 
-                    TimeLimit = timeLimit,
-                    AttackerDamageMultiplier = attackerDamageMultiplier,
-                };
-            else
-                return new Key()
-                {
-                    AttackersHash = HashCombatWorkers(attackers) + 1,
-                    DefendersHash = HashCombatWorkers(defenders) + 1, 
-                    TimeLimit = timeLimit,
-                    AttackerDamageMultiplier = attackerDamageMultiplier,
-                };
+            // The restriction flag keeps keys with and without movement restrictions apart for
+            // the same forces.
+            return new Key()
+            {
+                AttackersHash = HashCombatWorkers(attackers),
+                DefendersHash = HashCombatWorkers(defenders), 
+                UseMovementRestrictions = useMovementRestrictions,
+                TimeLimit = timeLimit,
+                AttackerDamageMultiplier = attackerDamageMultiplier,
+            };
         }
 
-        private int HashCombatWorkers(List<ICombatWorker> workers)
+        private string HashCombatWorkers(List<ICombatWorker> workers)
         {
-            int accumulator = 0;
+            var ids = new List<int>();
             for (int i = 0; i < workers.Count; i++)
             {
                 List<ICombatForce> forces = workers[i].CombatForces;
                 for (int j = 0; j < forces.Count; j++)
                 {
-                    // Ids are summed, so order does not matter, but different groups with equal
-                    // sums share a key.
-                    accumulator += forces[j].Id.Id;
+                    ids.Add(forces[j].Id.Id);
                 }
             }
 
-            return accumulator;
+            // Sorted, so order does not matter, and listed in full, so different groups never
+            // share a key.
+            ids.Sort();
+            return string.Join(",", ids);
         }
         
         public void ClearCache()
@@ -619,8 +612,9 @@ namespace SeltaVel.StrategicAi.Combat
 
         struct Key
         {
-            public int AttackersHash;
-            public int DefendersHash;
+            public string AttackersHash;
+            public string DefendersHash;
+            public bool UseMovementRestrictions;
             public float TimeLimit;
             public float AttackerDamageMultiplier;
         }

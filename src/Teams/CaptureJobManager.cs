@@ -105,6 +105,8 @@ namespace SeltaVel.StrategicAi.Teams
                 }; 
                 currentJobs.Add(captureJob);
                 jobStore.AddJob(captureJob);
+                // Taken out so the other job kind cannot open a second job on it in this update.
+                territories.Remove(territory);
             }
         }
 

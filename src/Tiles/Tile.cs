@@ -535,10 +535,9 @@ namespace SeltaVel.StrategicAi.Tiles
         
         public long GetSourceIdentifier()
         {
-            // Because + binds tighter than <<, the sum IndexX + IndexY is shifted, not IndexY
-            // alone. For example, (1, 2) gives (3 << 16) << 32, plus 2. Tiles with equal index
-            // sums therefore share an identifier.
-            return ((long) (IndexX + IndexY << 16) << 32) + 2;
+            // IndexX sits in the low 16 bits and IndexY above them, in the upper 32 bits. For
+            // example, (1, 2) gives (1 + (2 << 16)) << 32, plus 2.
+            return ((long) (IndexX + (IndexY << 16)) << 32) + 2;
         }
 
         private TileLink _link = null;

@@ -179,11 +179,11 @@ namespace SeltaVel.StrategicAi.WorkerObjectsAndInterfaces
             if (!reachableFromWater) _lastTimeUnreachableFromWater = time;
             if (!reachableFromLand) _lastTimeUnreachableFromLand = time;
 
-            // A worker counts as needing a water-borne attacker only when it has been reachable
-            // from water at no point in the last 600 s, e.g. last unreachable at 100 means the
-            // flag is true from time 700 on.
-            AttackerMustBeWaterBorne = _lastTimeUnreachableFromWater + _unreachableCacheTime <= time;
-            AttackerMustBeLandBorne = _lastTimeUnreachableFromLand + _unreachableCacheTime <= time;
+            // A worker needs a water-borne attacker while it was unreachable from land at some
+            // point in the last 600 s, e.g. last unreachable at 100 means the flag holds until
+            // time 700.
+            AttackerMustBeWaterBorne = _lastTimeUnreachableFromLand + _unreachableCacheTime > time;
+            AttackerMustBeLandBorne = _lastTimeUnreachableFromWater + _unreachableCacheTime > time;
         }
 
         public bool AttackerMustBeLandBorne { get; private set; }

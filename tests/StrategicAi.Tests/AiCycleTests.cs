@@ -7,6 +7,7 @@ using SeltaVel.Core.Id;
 using SeltaVel.StrategicAi.Combat;
 using SeltaVel.StrategicAi.Example;
 using SeltaVel.StrategicAi.Jobs.JobOverrides;
+using SeltaVel.StrategicAi.Jobs.JobSkillOverrides;
 using SeltaVel.StrategicAi.Orders;
 using SeltaVel.StrategicAi.Profiling;
 using SeltaVel.StrategicAi.Teams;
@@ -69,6 +70,7 @@ namespace SeltaVel.StrategicAi.Tests
 
             harvester.MovementModule.CurrentWaypoints.Clear();
             Assert.Equal(first[0].Position, game.RunCycle(false).MoveOrders.First(o => o.Worker == harvester).Position);
+            Assert.NotEqual(game.World.GetTile(1, 0).GetSourceIdentifier(), game.World.GetTile(0, 1).GetSourceIdentifier());
         }
 
         [Fact]
@@ -111,6 +113,43 @@ namespace SeltaVel.StrategicAi.Tests
             CombatSimulation.BattleResult weak = game.Ai.CombatSimulation.GetBattleResult(redTanks.Take(1).ToList(), blueTanks);
             Assert.Equal(0, weak.AttackersHealthLeft);
             Assert.True(weak.DefendersHealthLeft > 0);
+
+            // Force ids 1013 + 1014 add up to this one's id, and the cache must still tell them apart.
+            var heavy = new Worker(new ObjectId(40), game.Red) { TravelModes = TravelModes.Land, CombatForces = { new CombatForce { Id = new ObjectId(2027), Health = 1000, MaxHealth = 1000, VsSlowAndLow = 2, IsSlowAndLow = 1 } } };
+            game.Ai.CombatSimulation.GetBattleResult(redTanks.Take(2).ToList(), blueTanks);
+            Assert.True(game.Ai.CombatSimulation.GetBattleResult(new List<ICombatWorker> { heavy }, blueTanks).AttackersHealthLeft > 600);
+
+            var skill = new BattleSkill(game.Ai.CombatSimulation, BattleSkill.BattleType.Attack) { OurDamageModifier = 10 };
+            skill.SetEnemyWorkers(blueTanks.Cast<Worker>());
+            skill.AddSkillFromWorker(ExampleRun.Worker(game, "Tank 1"));
+            Assert.Equal(0, skill.EffectiveHealthLeft);
+        }
+
+        [Fact]
+        public void ATargetNeedsAnAttackerThatTravelsTheWayItCanBeReached()
+        {
+            ExampleGame game = NewGame();
+            Worker raider = ExampleRun.Worker(game, "Blue raider");
+            Worker tank = ExampleRun.Worker(game, "Tank 1");
+            raider.UpdateAttackableState(100, true, true);
+            Assert.True(raider.IsAttackableByWorker(tank));
+
+            raider.UpdateAttackableState(200, true, false);
+            Assert.False(raider.IsAttackableByWorker(tank));
+            raider.UpdateAttackableState(700, true, true);
+            Assert.False(raider.IsAttackableByWorker(tank));
+            raider.UpdateAttackableState(800, true, true);
+            Assert.True(raider.IsAttackableByWorker(tank));
+        }
+
+        [Fact]
+        public void ATerritoryGetsOneCaptureJobAtATime()
+        {
+            ExampleGame game = NewGame();
+            game.World.GetTile(1, 1).SetOwner(game.Red);
+            game.World.GetTile(2, 1).SetOwner(game.Red);
+            ExampleRun.RunCycle(game);
+            Assert.Single(game.Red.Jobs.GetJobs<CaptureJob>());
         }
 
         [Fact]

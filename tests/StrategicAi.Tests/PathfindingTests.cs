@@ -74,6 +74,10 @@ namespace SeltaVel.StrategicAi.Tests
 
             WorldPathFinder.PathFindReturn costly = FindPath(start, end, _game.Red.AsPreferAlliedTiles);
             Assert.True(costly.TotalCost > costly.TotalLength + 1000);
+
+            // A search without costs after one with them charges no tile, the goal's included.
+            WorldPathFinder.PathFindReturn free = FindPath(start, new Vector3d(1250, 0, 300));
+            Assert.Equal(free.TotalLength, free.TotalCost, 6);
         }
 
         [Fact]

@@ -254,7 +254,7 @@ namespace SeltaVel.StrategicAi.Jobs.JobSkillOverrides
         {
             // Only an attack battle passes true as the attack flag; our workers and enemy workers
             // go in as the two sides.
-            var battleResult = _combatSimulation.GetBattleResult(_ourWorkers, _enemyWorkers, _battleType == BattleType.Attack, true, BattleTimeLimit, 1.0f);
+            var battleResult = _combatSimulation.GetBattleResult(_ourWorkers, _enemyWorkers, _battleType == BattleType.Attack, true, BattleTimeLimit, OurDamageModifier);
 
             return battleResult.DefendersEffectiveHealthLeft;
         }
