@@ -15,12 +15,7 @@ namespace SeltaVel.StrategicAi
         /// </summary>
         public static string MethodToTryAndGetDebugSymbolsLoaded()
         {
-            // The locals and product are never used. Only the returned text matters to callers.
-            var text = "Hello Symbols";
-            var first = 1;
-            var second = 2;
-            var product = first * second;
-            return text;
+            return "Hello Symbols";
         }
     }
 }
