@@ -180,7 +180,7 @@ namespace SeltaVel.StrategicAi.Assignments
                 if (job1 == currentJob)
                     a *= ExtraJobStickiness;
                 
-                if ((double) a > (double) bestFom)
+                if (a > bestFom)
                 {
                     bestFom = a;
                     job = job1;
@@ -204,7 +204,7 @@ namespace SeltaVel.StrategicAi.Assignments
                 float a = job.AssessNewWorker(worker2, Log);
                 if (worker2 == currentWorker)
                     a *= ExtraJobStickiness;
-                if ((double) a > b)
+                if (a > b)
                 {
                     b = a;
                     worker1 = worker2;
@@ -338,7 +338,7 @@ namespace SeltaVel.StrategicAi.Assignments
 				{
 				    float a = currentJob.AssessNewWorker(worker, Log) * currentJob.ImportanceFactor * ExtraJobStickiness;
 
-                    if ((double)a > (double)num)
+                    if (a > num)
                     {
                         num = a;
                         job = currentJob;
@@ -353,7 +353,7 @@ namespace SeltaVel.StrategicAi.Assignments
 
 				    float a = job1.AssessNewWorker(worker, Log) * job1.ImportanceFactor;
 
-				    if ((double)a > (double)num)
+				    if (a > num)
                     {
                         num = a;
                         job = job1;
