@@ -154,8 +154,8 @@ namespace SeltaVel.StrategicAi.Assignments
                 return false;
             // Only the single best pair is committed. Adding a worker can change every other
             // score, so the rest are recomputed on the next call.
-            Tuple<Worker, Job, float> tuple = perfectAssignments.ArgMax(t => t.Item3);
-            tuple.Item2.AddWorker(tuple.Item1);
+            Tuple<Worker, Job, float> bestAssignment = perfectAssignments.ArgMax(t => t.Item3);
+            bestAssignment.Item2.AddWorker(bestAssignment.Item1);
             return true;
         }
 
@@ -166,27 +166,27 @@ namespace SeltaVel.StrategicAi.Assignments
         /// </summary>
         public Job GetBestJobForWorker(Worker worker, JobStore jobStore, Job currentJob, out float bestFom)
         {
-            Job job = null;
+            Job bestJob = null;
             bestFom = 0.0f;
 
-            foreach (Job job1 in jobStore.Jobs)
+            foreach (Job candidateJob in jobStore.Jobs)
             {
                 // Jobs with importance of zero or less are always skipped, even if they are the
                 // current job.
-                if (job1.ImportanceFactor <= 0.0 || job1 != currentJob && !job1.WorkersCanBeAdded)
+                if (candidateJob.ImportanceFactor <= 0.0 || candidateJob != currentJob && !candidateJob.WorkersCanBeAdded)
                     continue;
 
-                float a = job1.AssessNewWorker(worker, Log) * job1.ImportanceFactor;
-                if (job1 == currentJob)
-                    a *= ExtraJobStickiness;
+                float score = candidateJob.AssessNewWorker(worker, Log) * candidateJob.ImportanceFactor;
+                if (candidateJob == currentJob)
+                    score *= ExtraJobStickiness;
                 
-                if (a > bestFom)
+                if (score > bestFom)
                 {
-                    bestFom = a;
-                    job = job1;
+                    bestFom = score;
+                    bestJob = candidateJob;
                 }
             }
-            return job;
+            return bestJob;
         }
 
 	    /// <summary>
@@ -195,22 +195,22 @@ namespace SeltaVel.StrategicAi.Assignments
 	    /// </summary>
 	    public Worker GetBestWorkerForJob(IEnumerable<Worker> workers, Job job, Worker currentWorker)
         {
-            Worker worker1 = null;
-            float b = 0.0f;
-            foreach (Worker worker2 in workers)
+            Worker bestWorker = null;
+            float bestScore = 0.0f;
+            foreach (Worker candidateWorker in workers)
             {
-                if (worker2.HasValidJob || !worker2.CanBeReassigned)
+                if (candidateWorker.HasValidJob || !candidateWorker.CanBeReassigned)
                     continue;
-                float a = job.AssessNewWorker(worker2, Log);
-                if (worker2 == currentWorker)
-                    a *= ExtraJobStickiness;
-                if (a > b)
+                float score = job.AssessNewWorker(candidateWorker, Log);
+                if (candidateWorker == currentWorker)
+                    score *= ExtraJobStickiness;
+                if (score > bestScore)
                 {
-                    b = a;
-                    worker1 = worker2;
+                    bestScore = score;
+                    bestWorker = candidateWorker;
                 }
             }
-            return worker1;
+            return bestWorker;
         }
 
 	    /// <summary>
@@ -231,10 +231,10 @@ namespace SeltaVel.StrategicAi.Assignments
                 // Both workers are removed before scoring, so each job is assessed as if the slot
                 // were empty rather than as a second worker.
                 a?.RemoveWorker(worker);
-                float num1 = 0.0f;
+                float workerScoreInA = 0.0f;
                 if (a != null)
                 {
-                    num1 = a.AssessNewWorker(worker, Log) * a.ImportanceFactor * ExtraJobStickiness;
+                    workerScoreInA = a.AssessNewWorker(worker, Log) * a.ImportanceFactor * ExtraJobStickiness;
                 }
                 foreach (Worker worker2 in workers)
                 {
@@ -253,36 +253,36 @@ namespace SeltaVel.StrategicAi.Assignments
                     if (a == b)
                         continue;
                     b?.RemoveWorker(worker2);
-                    float num2 = 0.0f;
+                    float worker2ScoreInB = 0.0f;
                     if (b != null)
                     {
-                        num2 = b.AssessNewWorker(worker2, Log) * b.ImportanceFactor * ExtraJobStickiness;
+                        worker2ScoreInB = b.AssessNewWorker(worker2, Log) * b.ImportanceFactor * ExtraJobStickiness;
                     }
-                    float num3 = 0.0f;
+                    float workerScoreInB = 0.0f;
                     if (b != null)
                     {
-                        num3 = b.AssessNewWorker(worker, Log) * b.ImportanceFactor;
+                        workerScoreInB = b.AssessNewWorker(worker, Log) * b.ImportanceFactor;
                         // worker is placed in b temporarily, so that worker2's score for a
                         // reflects worker no longer occupying a. It is removed again before
                         // deciding.
                         b.AddWorker(worker);
                     }
-                    float num4 = 0.0f;
+                    float worker2ScoreInA = 0.0f;
                     if (a != null)
                     {
-                        num4 = a.AssessNewWorker(worker2, Log) * a.ImportanceFactor;
+                        worker2ScoreInA = a.AssessNewWorker(worker2, Log) * a.ImportanceFactor;
                     }
                     b?.RemoveWorker(worker);
-                    if ((num3 != 0.0 || num4 != 0.0) && num3 >= num2 && num4 >= num1)
+                    if ((workerScoreInB != 0.0 || worker2ScoreInA != 0.0) && workerScoreInB >= worker2ScoreInB && worker2ScoreInA >= workerScoreInA)
                     {
                         a?.AddWorker(worker2);
                         // After a swap the worker's job becomes b, so further trades in this loop
                         // compare against its new job.
                         a = b;
-                        num1 = 0.0f;
+                        workerScoreInA = 0.0f;
                         if (a != null)
                         {
-                            num1 = a.AssessNewWorker(worker, Log) * a.ImportanceFactor * ExtraJobStickiness;
+                            workerScoreInA = a.AssessNewWorker(worker, Log) * a.ImportanceFactor * ExtraJobStickiness;
                         }
                     }
                     else
@@ -326,8 +326,8 @@ namespace SeltaVel.StrategicAi.Assignments
 			    if (worker.HasValidJob && !worker.CurrentJob.WorkersCanBeRemoved)
 					continue;
                 
-				Job job = null;
-                float num = 0.0f;
+				Job bestJob = null;
+                float bestScore = 0.0f;
 			    Job currentJob = worker.CurrentJob;
 
                 // The worker is removed before scoring so its current job is assessed as if the
@@ -336,34 +336,34 @@ namespace SeltaVel.StrategicAi.Assignments
 
 			    if (currentJob != null && currentJob.Valid)
 				{
-				    float a = currentJob.AssessNewWorker(worker, Log) * currentJob.ImportanceFactor * ExtraJobStickiness;
+				    float score = currentJob.AssessNewWorker(worker, Log) * currentJob.ImportanceFactor * ExtraJobStickiness;
 
-                    if (a > num)
+                    if (score > bestScore)
                     {
-                        num = a;
-                        job = currentJob;
+                        bestScore = score;
+                        bestJob = currentJob;
                     }
 				}
-				foreach (Job job1 in jobStore.Jobs)
+				foreach (Job candidateJob in jobStore.Jobs)
 				{
-                    if (job1 == currentJob)
+                    if (candidateJob == currentJob)
 						continue;
-                    if (job1.ImportanceFactor <= 0.0 || currentJob != job1 && !job1.WorkersCanBeAdded)
+                    if (candidateJob.ImportanceFactor <= 0.0 || currentJob != candidateJob && !candidateJob.WorkersCanBeAdded)
 						continue;
 
-				    float a = job1.AssessNewWorker(worker, Log) * job1.ImportanceFactor;
+				    float score = candidateJob.AssessNewWorker(worker, Log) * candidateJob.ImportanceFactor;
 
-				    if (a > num)
+				    if (score > bestScore)
                     {
-                        num = a;
-                        job = job1;
+                        bestScore = score;
+                        bestJob = candidateJob;
                     }
 				}
                 
 				// If no job scores above zero the worker stays removed and unassigned.
-				if (job != null)
-					job.AddWorker(worker);
-				if (job != currentJob)
+				if (bestJob != null)
+					bestJob.AddWorker(worker);
+				if (bestJob != currentJob)
 					++result;
 			}
 		    return result;
