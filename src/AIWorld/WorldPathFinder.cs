@@ -81,12 +81,12 @@ namespace SeltaVel.StrategicAi.AIWorld
         /// <summary>
         /// Registers a pathfindingConnections array
         /// </summary>
-        /// <param name="tileDistancePairs">Pathfinding connections</param>
+        /// <param name="connections">Pathfinding connections</param>
         /// <param name="travelMode">Type of traval mode</param>
         /// <param name="altitude">Altitude</param>
-        public void AddNodesForAltitude(PathfindingConnectionSerializable[,][] tileDistancePairs, TravelModes travelMode, double altitude)
+        public void AddNodesForAltitude(PathfindingConnectionSerializable[,][] connections, TravelModes travelMode, double altitude)
         {
-            _allNodes.AddNodes(tileDistancePairs, travelMode, altitude);
+            _allNodes.AddNodes(connections, travelMode, altitude);
         }
         /// <summary>
         /// Clears all nodes
@@ -290,13 +290,13 @@ namespace SeltaVel.StrategicAi.AIWorld
                 {
                 }
             }
-            bool flag = !double.IsPositiveInfinity(_goal.TotalCostSoFar);
+            bool success = !double.IsPositiveInfinity(_goal.TotalCostSoFar);
             _sw.Stop();
             ExecutionManager.RunningInstance.PathfindingIterateTicks += _sw.ElapsedTicks;
             ExecutionManager.RunningInstance.PathfindingIterateTime += _sw.ElapsedMilliseconds;
             _sw.Reset();
             _sw.Start();
-            Finish(flag, result);
+            Finish(success, result);
             _sw.Stop();
             ExecutionManager.RunningInstance.PathfindingFinishTime += _sw.ElapsedMilliseconds;
         }
@@ -321,26 +321,26 @@ namespace SeltaVel.StrategicAi.AIWorld
                     NodeStatus status = _status.GetStatus(indexX, indexY);
                     if (status != NodeStatus.Closed)
                     {
-                        double num = connection.Distance;
+                        double cost = connection.Distance;
                         if (_tileCost != null)
                         {
                             foreach (TileDistancePair tileDistancePair in connection.TilesIntersected)
                             {
-                                Vector2i vector2i = tileDistancePair.Tile;
+                                Vector2i tile = tileDistancePair.Tile;
                                 // Tile cost is not charged on the start tile, so leaving friendly
                                 // or enemy ground at the start adds nothing.
-                                if (vector2i != (Vector2i)_startTile)
+                                if (tile != (Vector2i)_startTile)
                                 {
                                     // Tile cost is weighted by the length crossed, e.g. 2.5 units
                                     // across a tile costing 10 add 25.
-                                    num += _tileCostArray[vector2i.x, vector2i.y] * tileDistancePair.Distance;
+                                    cost += _tileCostArray[tile.x, tile.y] * tileDistancePair.Distance;
                                 }
                             }
                         }
 
                         // Infinite tiles, or infinity multiplied by a zero length giving NaN, drop
                         // this connection entirely.
-                        if (double.IsPositiveInfinity(num) || double.IsNaN(num))
+                        if (double.IsPositiveInfinity(cost) || double.IsNaN(cost))
                             continue;
 
                         if (status == NodeStatus.Open)
@@ -348,11 +348,11 @@ namespace SeltaVel.StrategicAi.AIWorld
                             PathFindNode node = _status.GetNode(indexX, indexY);
                             // An open node is re-queued only for a strictly cheaper route; ties
                             // keep the first parent.
-                            if (node.TotalCostSoFar > parent.TotalCostSoFar + num)
-                                AddOpen(connection.Node, indexX, indexY, num, connection.Distance, parent, connection);
+                            if (node.TotalCostSoFar > parent.TotalCostSoFar + cost)
+                                AddOpen(connection.Node, indexX, indexY, cost, connection.Distance, parent, connection);
                         }
                         else
-                            AddOpen(connection.Node, indexX, indexY, num, connection.Distance, parent, connection);
+                            AddOpen(connection.Node, indexX, indexY, cost, connection.Distance, parent, connection);
                     }
                 }
                 AddClosed(parent);
@@ -387,13 +387,13 @@ namespace SeltaVel.StrategicAi.AIWorld
             AddStart(nodeForSection, ix, iy);
             // The start's eight neighbouring sections are seeded too, at a large fixed penalty, so
             // a start cut off from its own node can still leave.
-            for (int index1 = ix - 1; index1 <= ix + 1; ++index1)
+            for (int neighbourX = ix - 1; neighbourX <= ix + 1; ++neighbourX)
             {
-                for (int index2 = iy - 1; index2 <= iy + 1; ++index2)
+                for (int neighbourY = iy - 1; neighbourY <= iy + 1; ++neighbourY)
                 {
                     PathFindNode node;
-                    if ((index1 != ix || index2 != iy) && allNodes.TryGetNodeForSection(index1, index2, out node))
-                        AddStartNeighbour(node, index1, index2);
+                    if ((neighbourX != ix || neighbourY != iy) && allNodes.TryGetNodeForSection(neighbourX, neighbourY, out node))
+                        AddStartNeighbour(node, neighbourX, neighbourY);
                 }
             }
         }
@@ -457,19 +457,19 @@ namespace SeltaVel.StrategicAi.AIWorld
                 result.Sections.Add((IPathfindingSection)null);
                 result.Distances.Add(0.0);
             }
-            PathFindNode pathFindNode1 = _goal;
-            double num1 = result.TotalLength;
+            PathFindNode sectionNode = _goal;
+            double totalLength = result.TotalLength;
             for (int index = 0; index < stepsInChain; ++index)
             {
                 // Sections are filled backward from the goal so that index 0 ends up as the start.
-                result.Sections[stepsInChain - index - 1] = pathFindNode1.Section;
-                pathFindNode1 = pathFindNode1.Parent;
+                result.Sections[stepsInChain - index - 1] = sectionNode.Section;
+                sectionNode = sectionNode.Parent;
                 if (index < stepsInChain - 1)
                 {
                     // Each distance is the length of one leg, the difference between running
                     // totals, e.g. 12 - 7 = 5.
-                    result.Distances[stepsInChain - index - 1] = num1 - (double)pathFindNode1.TotalLengthSoFar;
-                    num1 = pathFindNode1.TotalLengthSoFar;
+                    result.Distances[stepsInChain - index - 1] = totalLength - (double)sectionNode.TotalLengthSoFar;
+                    totalLength = sectionNode.TotalLengthSoFar;
                 }
                 else
                 {
@@ -478,7 +478,7 @@ namespace SeltaVel.StrategicAi.AIWorld
                 }                
             }
 
-            PathFindNode pathFindNode2 = _goal;
+            PathFindNode tileNode = _goal;
             result.IntersectedTiles.Clear();
             // The first entry is the start tile with its snapping distance; the connection tiles
             // follow from goal back to start, so only this first entry is in path order.
@@ -490,8 +490,8 @@ namespace SeltaVel.StrategicAi.AIWorld
 
             for (int index = 0; index < stepsInChain - 1; ++index)
             {
-                result.IntersectedTiles.AddRange(pathFindNode2.ConnectionUsed.TilesIntersected);
-                pathFindNode2 = pathFindNode2.Parent;
+                result.IntersectedTiles.AddRange(tileNode.ConnectionUsed.TilesIntersected);
+                tileNode = tileNode.Parent;
             }
         }
 
@@ -572,8 +572,8 @@ namespace SeltaVel.StrategicAi.AIWorld
                 foreach (IPathfindingSection section in Sections)
                     other.Sections.Add(section);
                 other.Distances.Clear();
-                foreach (double num in Distances)
-                    other.Distances.Add(num);
+                foreach (double distance in Distances)
+                    other.Distances.Add(distance);
                 other.TotalCost = TotalCost;
                 other.TotalLength = TotalLength;
                 other.IntersectedTiles.Clear();

@@ -84,25 +84,25 @@ namespace SeltaVel.StrategicAi.Combat
             SetResults(attackerResults, defenderResults);
         }
 
-        private void SetResults(List<float> results1, List<float> results2)
+        private void SetResults(List<float> attackerResults, List<float> defenderResults)
         {
-            results1.Clear();
-            results2.Clear();
+            attackerResults.Clear();
+            defenderResults.Clear();
 
-            if (results1.Capacity < _attackerCount)
-                results1.Capacity = 2 * _attackerCount;
+            if (attackerResults.Capacity < _attackerCount)
+                attackerResults.Capacity = 2 * _attackerCount;
             
-            if (results2.Capacity < _defenderCount)
-                results2.Capacity = 2 * _defenderCount;
+            if (defenderResults.Capacity < _defenderCount)
+                defenderResults.Capacity = 2 * _defenderCount;
 
             for (int i = 0; i < _attackerCount; i++)
             {
-                results1.Add(_attackers[i].Health);
+                attackerResults.Add(_attackers[i].Health);
             }
 
             for (int i = 0; i < _defenderCount; i++)
             {
-                results2.Add(_defenders[i].Health);
+                defenderResults.Add(_defenders[i].Health);
             }
         }
         

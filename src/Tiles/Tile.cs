@@ -185,11 +185,11 @@ namespace SeltaVel.StrategicAi.Tiles
         {
             // Edge tiles get fewer than four entries. The list is always ordered left, down,
             // right, up, skipping any side that falls outside the array.
-            var li = new List<Tile>();
+            var neighbours = new List<Tile>();
             if (IndexX - 1 >= 0)
             {
                 NeighbourLeft = tiles[IndexX - 1, IndexY];
-                li.Add(NeighbourLeft);
+                neighbours.Add(NeighbourLeft);
             }
 
             if (IndexY - 1 >= 0)
@@ -197,7 +197,7 @@ namespace SeltaVel.StrategicAi.Tiles
                 // "Down" is the lower Y index, and TileStart is documented as the top-left. That
                 // ties the Y index to the Z axis and not to screen direction.
                 NeighbourDown = tiles[IndexX, IndexY - 1];
-                li.Add(NeighbourDown);
+                neighbours.Add(NeighbourDown);
             }
 
             // GetLength(0) is the X extent and GetLength(1) the Y extent, so the array must be
@@ -205,18 +205,18 @@ namespace SeltaVel.StrategicAi.Tiles
             if (IndexX + 1 < tiles.GetLength(0))
             {
                 NeighbourRight = tiles[IndexX + 1, IndexY];
-                li.Add(NeighbourRight);
+                neighbours.Add(NeighbourRight);
             }
 
             if (IndexY + 1 < tiles.GetLength(1))
             {
                 NeighbourUp = tiles[IndexX, IndexY + 1];
-                li.Add(NeighbourUp);
+                neighbours.Add(NeighbourUp);
             }
 
             // Neighbours stays null until this is called, so callers must run SetNeighbours over
             // the whole grid before reading it.
-            Neighbours = li.AsReadOnly();
+            Neighbours = neighbours.AsReadOnly();
         }
 
         /// <summary>

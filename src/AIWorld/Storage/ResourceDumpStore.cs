@@ -24,11 +24,11 @@ namespace SeltaVel.StrategicAi.AIWorld.Storage
             TheWorld.PositionToTileClamped(newThing.Position).AddResourceDump(newThing);
         }
 
-        protected override void Remove(ResourceDump rz)
+        protected override void Remove(ResourceDump thing)
         {
             // The tile lookup uses the dump's position, which is unchanged by removal.
-            base.Remove(rz);
-            TheWorld.PositionToTileClamped(rz.Position).RemoveResourceDump(rz);
+            base.Remove(thing);
+            TheWorld.PositionToTileClamped(thing.Position).RemoveResourceDump(thing);
         }
 
         protected override void PostLoadThing(ResourceDump thing, IVersionChangeInspector<Version> versioning)

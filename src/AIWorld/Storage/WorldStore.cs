@@ -87,9 +87,9 @@ namespace SeltaVel.StrategicAi.AIWorld.Storage
             // tiles.
             TheWorld = theWorld;
 
-            foreach (var rz in _things)
+            foreach (var thing in _things)
             {
-                PostLoadThing(rz, versioning);
+                PostLoadThing(thing, versioning);
             }
         }
 
@@ -112,14 +112,14 @@ namespace SeltaVel.StrategicAi.AIWorld.Storage
         [OnDeserialized]
         public void OnDeserialized(StreamingContext context)
         {           
-            foreach (var rz in _things)
-                _dictionary.Add(rz.Id, rz);
+            foreach (var thing in _things)
+                _dictionary.Add(thing.Id, thing);
         }
 
-        protected virtual void Remove(T rz)
+        protected virtual void Remove(T thing)
         {
-            _things.Remove(rz);
-            _dictionary.Remove(rz.Id);
+            _things.Remove(thing);
+            _dictionary.Remove(thing.Id);
         }
 
         public T Add(T newThing)
