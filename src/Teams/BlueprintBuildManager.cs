@@ -27,7 +27,7 @@ namespace SeltaVel.StrategicAi.Teams
         [JsonIgnore]
         private WorkerAssessmentLog _log = new WorkerAssessmentLog();
         [JsonIgnore]
-        private HashSet<IJobGroup> _hashSet = new HashSet<IJobGroup>();
+        private HashSet<IJobGroup> _distinctJobGroups = new HashSet<IJobGroup>();
         [JsonIgnore]
         private List<IJobGroup> _jobGroups = new List<IJobGroup>();
         [JsonIgnore]
@@ -107,7 +107,7 @@ namespace SeltaVel.StrategicAi.Teams
         /// </summary>
         private void GetJobGroups(List<IJobGroup> result, List<float> weights)
         {
-            _hashSet.Clear();
+            _distinctJobGroups.Clear();
             result.Clear();
             weights.Clear();
 
@@ -123,13 +123,13 @@ namespace SeltaVel.StrategicAi.Teams
                 if (!(jobGroup.ImportanceFactor > 0f))
                     continue;
 
-                _hashSet.Add(job.JobGroup);
+                _distinctJobGroups.Add(job.JobGroup);
             }
 
             result.Clear();
             weights.Clear();
 
-            foreach (IJobGroup jobGroup in _hashSet)
+            foreach (IJobGroup jobGroup in _distinctJobGroups)
             {
                 result.Add(jobGroup);
                 weights.Add(jobGroup.ImportanceFactor);

@@ -194,19 +194,19 @@ namespace SeltaVel.StrategicAi.Teams
         /// </summary>
         private static float GetSkirmishDesire(Team ourTeam, Team targetTeam)
         {
-            var twiceOurCombatStrength = ourTeam.Personality.Skirmish * ourTeam.Personality.Attack;
+            var skirmishDesire = ourTeam.Personality.Skirmish * ourTeam.Personality.Attack;
             float teamCombatStrengthRatio = 1;
 
             if (targetTeam != null)
             {
-                twiceOurCombatStrength *= targetTeam.AggressionModifier;
+                skirmishDesire *= targetTeam.AggressionModifier;
 
                 teamCombatStrengthRatio = Mathf.Clamp(targetTeam.TotalCombatStrength / ourTeam.TotalCombatStrength, 0.25f, 2f);
                 // Clamp passes NaN through, so it must be caught afterwards.
                 if (float.IsNaN(teamCombatStrengthRatio)) teamCombatStrengthRatio = 1f;
             }
 
-            return twiceOurCombatStrength * teamCombatStrengthRatio;
+            return skirmishDesire * teamCombatStrengthRatio;
         }
 
         private static float GetBattleDesire(Territory territory)
@@ -220,19 +220,19 @@ namespace SeltaVel.StrategicAi.Teams
         /// </summary>
         private static float GetBattleDesire(Team ourTeam, Team targetTeam)
         {
-            var twiceTargetCombatStrength = ourTeam.Personality.Battle * ourTeam.Personality.Attack;
+            var battleDesire = ourTeam.Personality.Battle * ourTeam.Personality.Attack;
             float teamCombatStrengthRatio = 1;
 
             if (targetTeam != null)
             {
-                twiceTargetCombatStrength *= targetTeam.AggressionModifier;
+                battleDesire *= targetTeam.AggressionModifier;
 
                 teamCombatStrengthRatio =
                     Mathf.Clamp(targetTeam.TotalCombatStrength / ourTeam.TotalCombatStrength, 0.25f, 2f);
                 if (float.IsNaN(teamCombatStrengthRatio)) teamCombatStrengthRatio = 1f;
             }
 
-            return twiceTargetCombatStrength / teamCombatStrengthRatio;
+            return battleDesire / teamCombatStrengthRatio;
         }
 
         private static Territory GerTerritoryFromList(List<Territory> territories, List<float> weights)

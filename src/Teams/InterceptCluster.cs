@@ -84,15 +84,15 @@ namespace SeltaVel.StrategicAi.Teams
 
         private void UpdatePosition()
         {
-            Vector3d unweightedSumPosition = Vector3d.Zero;
+            Vector3d weightedSumPosition = Vector3d.Zero;
 
             foreach (Worker worker in Items)
             {
-                unweightedSumPosition += worker.Position * ClampedMaterialCost(worker);
+                weightedSumPosition += worker.Position * ClampedMaterialCost(worker);
             }
 
             // Cost-weighted centre, e.g. costs 1 and 3 at x 0 and 4 give x 3.
-            Vector3d weightedAveragePosition = unweightedSumPosition / TotalCost;
+            Vector3d weightedAveragePosition = weightedSumPosition / TotalCost;
             foreach (Worker worker in Items)
             {
                 // The centre is kept only if it lies on some member's tile; otherwise the

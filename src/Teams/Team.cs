@@ -112,7 +112,7 @@ namespace SeltaVel.StrategicAi.Teams
         [JsonProperty]
         public List<BuildOrder> BuildOrdersIssued = new List<BuildOrder>();
 
-        private AssignmentWorkersPickJobs _a = new AssignmentWorkersPickJobs();
+        private AssignmentWorkersPickJobs _assignment = new AssignmentWorkersPickJobs();
 
         [JsonIgnore]
         private List<BuildOrder> _potentialBuildOrders = new List<BuildOrder>();
@@ -242,7 +242,7 @@ namespace SeltaVel.StrategicAi.Teams
             // Skills are recalculated before assignment so workers pick jobs against current
             // requirements; the assignment runs up to 100 times.
             Jobs.RecalculateAllSkillsAchieved();
-            _a.RunManyTimes(Workers, Jobs, 100);
+            _assignment.RunManyTimes(Workers, Jobs, 100);
         }
 
 

@@ -46,13 +46,13 @@ namespace SeltaVel.StrategicAi.Teams
 
             public WorkerLog GetWorkerLog(IJobEvaluation worker)
             {
-                if (!_workers.TryGetValue(worker, out var jobLog))
+                if (!_workers.TryGetValue(worker, out var workerLog))
                 {
-                    jobLog = new WorkerLog(worker);
-                    _workers.Add(worker, jobLog);
-                    WorkersList.Add(jobLog);
+                    workerLog = new WorkerLog(worker);
+                    _workers.Add(worker, workerLog);
+                    WorkersList.Add(workerLog);
                 }
-                return jobLog;
+                return workerLog;
             }
         }
 
@@ -234,13 +234,13 @@ namespace SeltaVel.StrategicAi.Teams
 
             public WorkerJobSkillLog GetSkillLog(Type skillType)
             {
-                if (!_skills.TryGetValue(skillType, out var skillEval))
+                if (!_skills.TryGetValue(skillType, out var skillLog))
                 {
-                    skillEval = new WorkerJobSkillLog(Worker, JobType, skillType);
-                    _skills.Add(skillType, skillEval);
-                    SkillsList.Add(skillEval);
+                    skillLog = new WorkerJobSkillLog(Worker, JobType, skillType);
+                    _skills.Add(skillType, skillLog);
+                    SkillsList.Add(skillLog);
                 }
-                return skillEval;
+                return skillLog;
             }
 
             public void Log(float assessment)
