@@ -33,7 +33,7 @@ namespace SeltaVel.StrategicAi.Orders
 				return;
 			}
 			// Only a real change emits an order, which avoids resending the same text.
-			if (!worker.Descriptions.TryGetValue(key, out var value) || value != newDescription)
+			if (!worker.Descriptions.TryGetValue(key, out var currentDescription) || currentDescription != newDescription)
 			{
 				worker.Descriptions[key] = newDescription;
 				CreateDescriptionOrder(worker);
@@ -58,9 +58,9 @@ namespace SeltaVel.StrategicAi.Orders
 			if (newDescription != null && newDescription.Length != 0)
 			{
 				float expiryTime = _currentTime + duration;
-				if (worker.TemporaryDescriptions.TryGetValue(newDescription, out var value))
+				if (worker.TemporaryDescriptions.TryGetValue(newDescription, out var currentExpiryTime))
 				{
-					if (value < expiryTime)
+					if (currentExpiryTime < expiryTime)
 					{
 						worker.TemporaryDescriptions[newDescription] = expiryTime;
 					}
@@ -125,25 +125,25 @@ namespace SeltaVel.StrategicAi.Orders
 		{
 			// Expired keys are gathered first because a dictionary cannot be changed while it is
 			// being enumerated. The list is created only when something has expired.
-			List<string> list = null;
+			List<string> expiredKeys = null;
 			foreach (KeyValuePair<string, float> temporaryDescription in worker.TemporaryDescriptions)
 			{
 				// Expiry is strict, so an entry whose expiry equals the current time survives this
 				// step.
 				if (temporaryDescription.Value < _currentTime)
 				{
-					if (list == null)
+					if (expiredKeys == null)
 					{
-						list = new List<string>();
+						expiredKeys = new List<string>();
 					}
-					list.Add(temporaryDescription.Key);
+					expiredKeys.Add(temporaryDescription.Key);
 				}
 			}
-			if (list != null)
+			if (expiredKeys != null)
 			{
-				foreach (string item in list)
+				foreach (string expiredKey in expiredKeys)
 				{
-					worker.TemporaryDescriptions.Remove(item);
+					worker.TemporaryDescriptions.Remove(expiredKey);
 				}
 				CreateDescriptionOrder(worker);
 			}

@@ -35,10 +35,10 @@ namespace SeltaVel.StrategicAi.ResourceManagement
 				this._promises.Add(prom.Owner, prom);
 			}
 			
-			foreach (var prom in this._reservationsList)
+			foreach (var reservation in this._reservationsList)
 			{
-				prom.PostLoadInitiate(this);
-				this._reservations.Add(prom.Owner, prom);
+				reservation.PostLoadInitiate(this);
+				this._reservations.Add(reservation.Owner, reservation);
 			}
 		}
 
@@ -102,11 +102,11 @@ namespace SeltaVel.StrategicAi.ResourceManagement
 
 			if (amount > 0)
 			{
-				var retRes = new Reservation(this, worker, amount);
-				this._reservations.Add(retRes.Owner, retRes);
-				this._reservationsList.Add(retRes);
+				var newReservation = new Reservation(this, worker, amount);
+				this._reservations.Add(newReservation.Owner, newReservation);
+				this._reservationsList.Add(newReservation);
 				this.CalculateReservedAmount();
-				return retRes;
+				return newReservation;
 			}
 
 			return Reservation.InvalidReservation;
@@ -122,11 +122,11 @@ namespace SeltaVel.StrategicAi.ResourceManagement
 
 			if (amount > 0)
 			{
-				var retRes = new Promise(this, worker, amount);
-				this._promises.Add(retRes.Owner, retRes);
-				this._promisesList.Add(retRes);
+				var newPromise = new Promise(this, worker, amount);
+				this._promises.Add(newPromise.Owner, newPromise);
+				this._promisesList.Add(newPromise);
 				this.CalculatePromisedAmount();
-				return retRes;
+				return newPromise;
 			}
 
 			return Promise.InvalidReservation;
