@@ -8,10 +8,10 @@ namespace SeltaVel.StrategicAi.Jobs
 
     public class JobRequirements
     {
-        public TRequirement AddRequirement<TRequirement >(TRequirement R) where TRequirement : JobRequirement
+        public TRequirement AddRequirement<TRequirement >(TRequirement requirement) where TRequirement : JobRequirement
         {
-            Requirements.Add(R);
-            return R;
+            Requirements.Add(requirement);
+            return requirement;
         }
 
         /// <summary>

@@ -171,14 +171,14 @@ namespace SeltaVel.StrategicAi.Jobs
 		/// </summary>
 		public void AddSkillFromWorker(IJobEvaluation worker, float suitability)
 		{
-			SkillWithMode value = new SkillWithMode
+			SkillWithMode skillWithMode = new SkillWithMode
 			{
 				Amount = suitability,
 				Land = worker.Landborne,
 				Water = worker.Waterborne
 			};
-			_skillAddedByWorkers.Add(worker.Id.Id, value);
-			AddSkillFromWorker(value, setUsefulSkill: true);
+			_skillAddedByWorkers.Add(worker.Id.Id, skillWithMode);
+			AddSkillFromWorker(skillWithMode, setUsefulSkill: true);
 		}
 
 		private void AddSkillFromWorker(SkillWithMode skillWithMode, bool setUsefulSkill)
@@ -273,9 +273,9 @@ namespace SeltaVel.StrategicAi.Jobs
 			SkillLevelAchievedWater = 0f;
 			SkillLevelAchievedLand = 0f;
 			SkillLevelAchievedWaterAndLand = 0f;
-			foreach (SkillWithMode value in _skillAddedByWorkers.Values)
+			foreach (SkillWithMode skillWithMode in _skillAddedByWorkers.Values)
 			{
-				AddSkillFromWorker(value, setUsefulSkill: false);
+				AddSkillFromWorker(skillWithMode, setUsefulSkill: false);
 			}
 			SetUsefulSkillLevelAchieved();
 		}

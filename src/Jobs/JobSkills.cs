@@ -8,10 +8,10 @@ namespace SeltaVel.StrategicAi.Jobs
     // The combined potential job's skills
     public class JobSkills
     {
-        public TSkill AddSkill<TSkill>(TSkill S) where TSkill : IJobSkill
+        public TSkill AddSkill<TSkill>(TSkill skill) where TSkill : IJobSkill
         {
-            Skills.Add(S);
-            return S;
+            Skills.Add(skill);
+            return skill;
         }
 
         /// <summary>
@@ -20,17 +20,17 @@ namespace SeltaVel.StrategicAi.Jobs
         /// </summary>
         public float Assess(IJobEvaluation worker, float assessment, WorkerAssessmentLog log)
         {
-            float num = 0; 
+            float skillsTotal = 0; 
             foreach (IJobSkill skill in Skills)
             {
                 float newSkill = skill.AssessSkillLevelNew(worker);
                 log?.LogSkill(skill, worker, newSkill);
-                num += newSkill;
+                skillsTotal += newSkill;
             }
 
-            log?.LogAllSkills(worker, num);
+            log?.LogAllSkills(worker, skillsTotal);
 
-            return assessment + num;
+            return assessment + skillsTotal;
         }
 
         [JsonProperty]

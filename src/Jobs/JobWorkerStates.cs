@@ -48,7 +48,7 @@ namespace SeltaVel.StrategicAi.Jobs
 		{
 			// Returns true only when the state actually changes. Setting the same state again does
 			// not refresh the description.
-			if (!_workerStates.TryGetValue(worker, out var value) || !_comparer.Equals(newState, value))
+			if (!_workerStates.TryGetValue(worker, out var currentState) || !_comparer.Equals(newState, currentState))
 			{
 				_workerStates[worker] = newState;
 				// An explicit description wins over the one registered for the state. If neither

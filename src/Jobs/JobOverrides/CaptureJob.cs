@@ -125,24 +125,24 @@ namespace SeltaVel.StrategicAi.Jobs.JobOverrides
         /// </summary>
         public static Territory GetGroupingTerritory(Territory targetTerritory)
         {
-            int number = 0;
+            int candidateCount = 0;
 
             foreach (Territory territory in targetTerritory.Neighbours)
             {
                 if (territory.OwnedByUs && territory.ConnectedToHQ)
                 {
-                    number++;
+                    candidateCount++;
                 }
             }
 
-            int rndNumber = Aux.Rnd.Next(number);
+            int chosenIndex = Aux.Rnd.Next(candidateCount);
             int counter = 0;
 
             foreach (Territory territory in targetTerritory.Neighbours)
             {
                 if (territory.OwnedByUs && territory.ConnectedToHQ)
                 {
-                    if (counter == rndNumber)
+                    if (counter == chosenIndex)
                     {
                         return territory;
                     }

@@ -188,10 +188,10 @@ namespace SeltaVel.StrategicAi.Jobs.JobOverrides
             // When attackers make up at least half the subscribers' material cost, the job stops
             // holding movers back for a joint arrival. maxTimeTo then stays 0, and the speed limit
             // below becomes unbounded.
-            bool attackingFraction = allAttackingCost >= allCost / 2d;
+            bool halfOrMoreAttacking = allAttackingCost >= allCost / 2d;
 
             double maxTimeTo = 0d;
-            if (!attackingFraction)
+            if (!halfOrMoreAttacking)
             {
                 foreach (Worker worker in CurrentSubscribers)
                 {
@@ -224,11 +224,11 @@ namespace SeltaVel.StrategicAi.Jobs.JobOverrides
                         // Caps the speed so every mover arrives after the slowest one's time. For
                         // example, 600 distance with maxTimeTo 300 gives speed 2. When maxTimeTo
                         // is 0 the result is infinite, and the cap is lifted.
-                        double ourTimeTo = worker.MovementModule.DistanceToCompletePath / maxTimeTo;
+                        double arrivalSpeed = worker.MovementModule.DistanceToCompletePath / maxTimeTo;
                         
-                        if (!double.IsInfinity(ourTimeTo) && !double.IsNaN(ourTimeTo))
+                        if (!double.IsInfinity(arrivalSpeed) && !double.IsNaN(arrivalSpeed))
                         {
-                            worker.MovementModule.SetMaxSpeed((float)ourTimeTo);
+                            worker.MovementModule.SetMaxSpeed((float)arrivalSpeed);
                         }
                         else
                         {

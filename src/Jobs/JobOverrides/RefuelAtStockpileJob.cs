@@ -106,8 +106,8 @@ namespace SeltaVel.StrategicAi.Jobs.JobOverrides
 			// it was rather than set to infinity.
 			if (!double.IsInfinity(pathLength))
 			{
-				double a = pathLength * (double)worker.MaterialCostPerMeterTravelled * 1.1;
-				double resourceAmount = Math.Max(0.0, 0.0 - worker.SpareMaterial + a);
+				double tripCost = pathLength * (double)worker.MaterialCostPerMeterTravelled * 1.1;
+				double resourceAmount = Math.Max(0.0, 0.0 - worker.SpareMaterial + tripCost);
 				Stockpile.MaterialStore.MakeOrUpdateReservation(worker, resourceAmount);
 			}
 		}

@@ -110,12 +110,12 @@ namespace SeltaVel.StrategicAi.Jobs.JobOverrides
 			Territory.PostLoadInitiate(team, world);
 			_stockpiles = stockpiles;
 			_jobStore = jobs;
-			foreach (RepairStructuresJob allRepairJob in _allRepairJobs)
+			foreach (RepairStructuresJob repairJob in _allRepairJobs)
 			{
-				allRepairJob.ReconfigureMaster(this);
-				if (allRepairJob.Stockpile != null)
+				repairJob.ReconfigureMaster(this);
+				if (repairJob.Stockpile != null)
 				{
-					_repairJobsWithStockpile.Add(allRepairJob.Stockpile, allRepairJob);
+					_repairJobsWithStockpile.Add(repairJob.Stockpile, repairJob);
 				}
 			}
 			SetStateDescriptions();
@@ -125,15 +125,15 @@ namespace SeltaVel.StrategicAi.Jobs.JobOverrides
 		{
 			// Creates a repair job for a stockpile only once; after that the cached job is
 			// returned.
-			if (!_repairJobsWithStockpile.TryGetValue(stockpile, out var value))
+			if (!_repairJobsWithStockpile.TryGetValue(stockpile, out var job))
 			{
-				value = new RepairStructuresJob(this, Territory.Territory, stockpile, SharedMaterialsSkill, pathfinder, aiExecutionReturn);
-				_repairJobsWithStockpile.Add(stockpile, value);
-				_allRepairJobs.Add(value);
-				_jobStore.AddJob(value);
+				job = new RepairStructuresJob(this, Territory.Territory, stockpile, SharedMaterialsSkill, pathfinder, aiExecutionReturn);
+				_repairJobsWithStockpile.Add(stockpile, job);
+				_allRepairJobs.Add(job);
+				_jobStore.AddJob(job);
 				SetImportanceFactors();
 			}
-			return value;
+			return job;
 		}
 
 		/// <summary>
@@ -159,9 +159,9 @@ namespace SeltaVel.StrategicAi.Jobs.JobOverrides
 		private void UpdateTotalAvailable()
 		{
 			_totalAvailable = 0.0;
-			foreach (RepairStructuresJob allRepairJob in _allRepairJobs)
+			foreach (RepairStructuresJob repairJob in _allRepairJobs)
 			{
-				_totalAvailable += allRepairJob.AmountAvailable();
+				_totalAvailable += repairJob.AmountAvailable();
 			}
 		}
 
@@ -170,9 +170,9 @@ namespace SeltaVel.StrategicAi.Jobs.JobOverrides
 			// Clamped at zero. Example: a cost of 500 with 700 available gives 0 still needed, not
 			// -200.
 			_stillNeeded = Math.Max(0.0, _repairCost - _totalAvailable);
-			foreach (RepairStructuresJob allRepairJob in _allRepairJobs)
+			foreach (RepairStructuresJob repairJob in _allRepairJobs)
 			{
-				allRepairJob.SetMaterialsStillNeeded(_stillNeeded);
+				repairJob.SetMaterialsStillNeeded(_stillNeeded);
 			}
 		}
 
@@ -190,19 +190,19 @@ namespace SeltaVel.StrategicAi.Jobs.JobOverrides
 					WorkersNeedingRepairs.Add(ownWorker);
 				}
 			}
-			foreach (RepairStructuresJob allRepairJob in _allRepairJobs)
+			foreach (RepairStructuresJob repairJob in _allRepairJobs)
 			{
-				allRepairJob.SetTotalMaterialsNeeded(_repairCost);
+				repairJob.SetTotalMaterialsNeeded(_repairCost);
 			}
 		}
 
 		private void UpdateRepairingSkill(WorldPathFinder pathfinder)
 		{
-			foreach (Worker workersNeedingRepair in WorkersNeedingRepairs)
+			foreach (Worker damagedWorker in WorkersNeedingRepairs)
 			{
-				bool flag = pathfinder.IsPositionReachableFromLand(workersNeedingRepair);
-				bool flag2 = pathfinder.IsPositionReachableFromWater(workersNeedingRepair);
-				float arg = WorkerDamageToNeededRepairSkill(workersNeedingRepair.Damage);
+				bool reachableFromLand = pathfinder.IsPositionReachableFromLand(damagedWorker);
+				bool reachableFromWater = pathfinder.IsPositionReachableFromWater(damagedWorker);
+				float repairSkillNeeded = WorkerDamageToNeededRepairSkill(damagedWorker.Damage);
 			}
 		}
 
@@ -254,11 +254,11 @@ namespace SeltaVel.StrategicAi.Jobs.JobOverrides
 		public void SetImportanceFactors()
 		{
 			_repairJobWithoutStockpile.ImportanceFactor = _baseImportanceFactor;
-			foreach (RepairStructuresJob value in _repairJobsWithStockpile.Values)
+			foreach (RepairStructuresJob stockpileJob in _repairJobsWithStockpile.Values)
 			{
 				// Stockpile jobs get 99% of the base importance, so the job without a stockpile
 				// ranks slightly higher when everything else is equal.
-				value.ImportanceFactor = _baseImportanceFactor * 0.99f;
+				stockpileJob.ImportanceFactor = _baseImportanceFactor * 0.99f;
 			}
 		}
 
@@ -299,9 +299,9 @@ namespace SeltaVel.StrategicAi.Jobs.JobOverrides
 
 		public void AddJobsToList(List<Job> list)
 		{
-			foreach (RepairStructuresJob allRepairJob in _allRepairJobs)
+			foreach (RepairStructuresJob repairJob in _allRepairJobs)
 			{
-				list.Add(allRepairJob);
+				list.Add(repairJob);
 			}
 		}
 	}

@@ -14,12 +14,12 @@ namespace SeltaVel.StrategicAi.Jobs.JobParticipantModifierOverrides
         public override float Modifier(IJobEvaluation newWorker, Worker existingWorker)
         {
             // The new worker is cast to IWorkerMovement, so an evaluation without it throws.
-            float num = Math.Max(((IWorkerMovement)newWorker).MaxFlightAltitude, 10)/Math.Max(existingWorker.MaxFlightAltitude, 10);
-            if (num > 1)
+            float altitudeRatio = Math.Max(((IWorkerMovement)newWorker).MaxFlightAltitude, 10)/Math.Max(existingWorker.MaxFlightAltitude, 10);
+            if (altitudeRatio > 1)
             {
-                num = 1/num;
+                altitudeRatio = 1/altitudeRatio;
             }
-            return num;
+            return altitudeRatio;
         }
     }
 }

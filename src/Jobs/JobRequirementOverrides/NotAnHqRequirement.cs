@@ -14,7 +14,7 @@ namespace SeltaVel.StrategicAi.Jobs.JobRequirementOverrides
 
         public override float Suitability(IJobEvaluation worker)
         {
-            if (worker is Worker worker2 && worker2.IsHq)
+            if (worker is Worker realWorker && realWorker.IsHq)
             {
                 return 0;
             }

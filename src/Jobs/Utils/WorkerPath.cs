@@ -158,15 +158,15 @@ namespace SeltaVel.StrategicAi.Jobs.Utils
 				return 0;
 			}
 
-			double res = 0;
-			var tiles = _tileCost.GetTileCosts();
+			double costFromTiles = 0;
+			var tileCosts = _tileCost.GetTileCosts();
 			for (int i = 0; i < PathFindReturn.IntersectedTiles.Count; i++)
 			{
 				var tileIndex = PathFindReturn.IntersectedTiles[i].Tile;
-				res += tiles[tileIndex.x, tileIndex.y] * PathFindReturn.IntersectedTiles[i].Distance;
+				costFromTiles += tileCosts[tileIndex.x, tileIndex.y] * PathFindReturn.IntersectedTiles[i].Distance;
 			}
 
-			return res;
+			return costFromTiles;
 		}
 
 		public double GetPathCost()
@@ -306,17 +306,17 @@ namespace SeltaVel.StrategicAi.Jobs.Utils
 			var targetPos = Target.GetTargetPositionForWorker(Worker, this);
 
 			var startPos = Start.GetTargetPositionForWorker(Worker, this);
-			var startPos2 = Start.GetSecondTargetPosition(Worker, this);
+			var alternateStartPos = Start.GetSecondTargetPosition(Worker, this);
 			_lastStartSection = _pathfinder.GetSection(startPos).Index;
-			if (startPos2.HasValue)
+			if (alternateStartPos.HasValue)
 			{
-				_lastAlternateStartSection = _pathfinder.GetSection(startPos2.Value).Index;
+				_lastAlternateStartSection = _pathfinder.GetSection(alternateStartPos.Value).Index;
 
 				// An alternate start in the same section as the primary is dropped, since it would
 				// give the same search.
 				if (_lastStartSection == _lastAlternateStartSection)
 				{
-					startPos2 = null;
+					alternateStartPos = null;
 				}
 			}
 			else
@@ -334,14 +334,14 @@ namespace SeltaVel.StrategicAi.Jobs.Utils
 			_lastStartSection = _pathfinder.GetSection(startPos).Index;
 			_lastEndSection = _pathfinder.GetSection(targetPos).Index;
 
-			if (startPos2 != null)
+			if (alternateStartPos != null)
 			{
-				_pathfinder.SetupPathFinder(startPos2.Value, targetPos, Worker, _tileCost);
+				_pathfinder.SetupPathFinder(alternateStartPos.Value, targetPos, Worker, _tileCost);
 				_pathfinder.Run(_secondPathFindReturn);
 
 				// The alternate start is charged 80% of the straight distance from the primary
 				// start, e.g. starts 10 apart add 8 to length.
-				double distTravelled = 0.8 * (Vector3d.Distance(startPos, startPos2.Value));
+				double distTravelled = 0.8 * (Vector3d.Distance(startPos, alternateStartPos.Value));
 
 				double startTileCost = 0;
 				if (_tileCost != null)

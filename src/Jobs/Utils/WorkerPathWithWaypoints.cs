@@ -94,10 +94,10 @@ namespace SeltaVel.StrategicAi.Jobs.Utils
 		private void AddWaypoint(IPathTarget waypoint)
 		{
 			_waypoints.Add(waypoint);
-			var worker = new WorkerPath<IPathTarget>(_pathfinder, Worker, _waypoints[_waypoints.Count - 1], _waypoints[_waypoints.Count - 2], null,
+			var path = new WorkerPath<IPathTarget>(_pathfinder, Worker, _waypoints[_waypoints.Count - 1], _waypoints[_waypoints.Count - 2], null,
 				_tileCostFunctions?[_waypoints.Count - 2]);
-			worker.AllowedRandomOffset = AllowedRandomOffset;
-			_paths.Add(worker);
+			path.AllowedRandomOffset = AllowedRandomOffset;
+			_paths.Add(path);
 		}
 
 		/// <summary>
@@ -168,14 +168,14 @@ namespace SeltaVel.StrategicAi.Jobs.Utils
 		/// </summary>
 		public bool DoesPathExist()
 		{
-			bool res = true;
+			bool allPathsExist = true;
 			RecalculatePathIfNeeded();
 			for (int i = PathStartIndex; i < _paths.Count; i++)
 			{
-				res &= _paths[i].DoesPathExist();
+				allPathsExist &= _paths[i].DoesPathExist();
 			}
 
-			return res;
+			return allPathsExist;
 		}
 
 		public bool RecalculatePathIfNeeded()
@@ -212,9 +212,9 @@ namespace SeltaVel.StrategicAi.Jobs.Utils
 			if (path == this)
 				return true;
 
-			foreach (var worker in _paths)
+			foreach (var leg in _paths)
 			{
-				if (path == worker)
+				if (path == leg)
 					return true;
 			}
 

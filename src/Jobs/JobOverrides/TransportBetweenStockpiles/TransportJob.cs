@@ -219,18 +219,18 @@ namespace SeltaVel.StrategicAi.Jobs.JobOverrides.TransportBetweenStockpiles
             //At this point, we're empty OR we have to drop off first. In which case, if we can fill it, we should.
             double spareAmount = Math.Max(0, worker.GetSpareAmount(resourceType));
             var capacity = worker.GetCargoCapacity(resourceType);
-            var spareCapacity = spareAmount;
+            var amountLeftAboard = spareAmount;
             //Put up a default promise
             if (DropOffFirst)
             {
                 var promise = dropOffResourceStore.MakeNewPromise(worker, spareAmount);
                 // Whatever the drop-off accepts leaves the hold, so only the rest still takes up
                 // room before the new pickup.
-                spareCapacity -= promise.Amount;
+                amountLeftAboard -= promise.Amount;
             }
 
             //Try to get some fodder
-            var spareSpace = Math.Min(capacity - spareCapacity, pickupResourceStore.AmountAvailableForOtherStockpiles);
+            var spareSpace = Math.Min(capacity - amountLeftAboard, pickupResourceStore.AmountAvailableForOtherStockpiles);
             spareSpace = Math.Min(spareSpace, dropOffResourceStore.AmountDesiredFromOtherStockpiles);
             pickupResourceStore.MakeNewReservation(worker, spareSpace);
             // The drop-off is promised exactly the amount reserved at pickup, which keeps the two
