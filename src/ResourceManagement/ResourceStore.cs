@@ -388,8 +388,7 @@ namespace SeltaVel.StrategicAi.ResourceManagement
 				return order;
 			}
 
-			var emptyOrder = new ResourceTransferOrder(this.Stockpile.Worker, worker, 0, this.ResourceType);
-			return emptyOrder;
+			return new ResourceTransferOrder(this.Stockpile.Worker, worker, 0, this.ResourceType);
 		}
 
 		[JsonIgnore] public Stockpile Stockpile { get; private set; }

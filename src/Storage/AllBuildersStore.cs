@@ -62,8 +62,7 @@ namespace SeltaVel.StrategicAi.Storage
                 return builderUnit;
             }
 
-            var oldBuilderUnit = _dictionary[builderUnit.Id];
-            return oldBuilderUnit;
+            return _dictionary[builderUnit.Id];
         }
 
         public void RemoveBuilder(BuilderUnit builderUnit)
