@@ -383,8 +383,7 @@ namespace SeltaVel.StrategicAi.AIWorld
 
         private void AddAllStarts(int ix, int iy, AllNodesForAltitude allNodes)
         {
-            PathFindNode nodeForSection = allNodes.GetNodeForSection(ix, iy);
-            AddStart(nodeForSection, ix, iy);
+            AddStart(allNodes.GetNodeForSection(ix, iy), ix, iy);
             // The start's eight neighbouring sections are seeded too, at a large fixed penalty, so
             // a start cut off from its own node can still leave.
             for (int neighbourX = ix - 1; neighbourX <= ix + 1; ++neighbourX)
@@ -454,7 +453,7 @@ namespace SeltaVel.StrategicAi.AIWorld
             result.Distances.Clear();
             for (int index = 0; index < stepsInChain; ++index)
             {
-                result.Sections.Add((IPathfindingSection)null);
+                result.Sections.Add(null);
                 result.Distances.Add(0.0);
             }
             PathFindNode sectionNode = _goal;
@@ -468,7 +467,7 @@ namespace SeltaVel.StrategicAi.AIWorld
                 {
                     // Each distance is the length of one leg, the difference between running
                     // totals, e.g. 12 - 7 = 5.
-                    result.Distances[stepsInChain - index - 1] = totalLength - (double)sectionNode.TotalLengthSoFar;
+                    result.Distances[stepsInChain - index - 1] = totalLength - sectionNode.TotalLengthSoFar;
                     totalLength = sectionNode.TotalLengthSoFar;
                 }
                 else
