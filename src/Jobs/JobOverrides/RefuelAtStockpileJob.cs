@@ -106,7 +106,7 @@ namespace SeltaVel.StrategicAi.Jobs.JobOverrides
 			// it was rather than set to infinity.
 			if (!double.IsInfinity(pathLength))
 			{
-				double tripCost = pathLength * (double)worker.MaterialCostPerMeterTravelled * 1.1;
+				double tripCost = pathLength * worker.MaterialCostPerMeterTravelled * 1.1;
 				double resourceAmount = Math.Max(0.0, 0.0 - worker.SpareMaterial + tripCost);
 				Stockpile.MaterialStore.MakeOrUpdateReservation(worker, resourceAmount);
 			}

@@ -106,7 +106,7 @@ namespace SeltaVel.StrategicAi.Jobs.JobOverrides
 			this._proximityRequirement.MinimumMultiplier = 0.1f;
 			// The random offset is half a path section. For example, a section size of 200 gives
 			// up to 100.
-			this._proximityRequirement.AllowedRandomOffset = (double)this._pathFinder.PathSectionSize * 0.5;
+			this._proximityRequirement.AllowedRandomOffset = this._pathFinder.PathSectionSize * 0.5;
 			this.Requirements.AddRequirement<ProximityWithWaypointsRequirement>(this._proximityRequirement);
 		}
 

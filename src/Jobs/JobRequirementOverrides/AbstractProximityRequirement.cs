@@ -37,7 +37,7 @@ namespace SeltaVel.StrategicAi.Jobs.JobRequirementOverrides
         {
             // Workers that cannot move, or are not of the Moving type, are treated as unable to
             // reach the target at all.
-            if (((IWorkerSkills)worker).TopSpeed <= 0 || ((IWorkerMovement)worker).WorkerType != WorkerType.Moving)
+            if (worker.TopSpeed <= 0 || worker.WorkerType != WorkerType.Moving)
             {
                 return float.PositiveInfinity;
             }
@@ -72,7 +72,7 @@ namespace SeltaVel.StrategicAi.Jobs.JobRequirementOverrides
 
             double pathLength = GetPathLength(worker);
             // 10% buffer
-            double pathCost = pathLength * ((IWorkerMovement)worker).MaterialCostPerMeterTravelled * 1.1;
+            double pathCost = pathLength * worker.MaterialCostPerMeterTravelled * 1.1;
 
             // For example, 100 m at 0.5 material per metre needs at least 55 material.
             return worker.Material >= pathCost;

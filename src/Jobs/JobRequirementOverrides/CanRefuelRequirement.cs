@@ -41,7 +41,7 @@ namespace SeltaVel.StrategicAi.Jobs.JobRequirementOverrides
                 return 0f;
             }
 
-            double pathCost = pathLength * ((IWorkerMovement)worker).MaterialCostPerMeterTravelled * 1.1; //10% buffer
+            double pathCost = pathLength * worker.MaterialCostPerMeterTravelled * 1.1; //10% buffer
             // Travel cost is capped at the material the worker holds, so a long trip cannot cost
             // more than it carries.
             pathCost = Math.Min(pathCost, worker.Material);

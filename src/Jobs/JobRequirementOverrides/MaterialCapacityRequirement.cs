@@ -13,7 +13,7 @@ namespace SeltaVel.StrategicAi.Jobs.JobRequirementOverrides
 
         public override float Suitability(IJobEvaluation worker)
         {
-            return (float)((IWorkerSkills)worker).CargoCapacityMaterial;
+            return (float)worker.CargoCapacityMaterial;
         }
     }
 }

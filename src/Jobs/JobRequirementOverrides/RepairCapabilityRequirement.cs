@@ -10,7 +10,7 @@ namespace SeltaVel.StrategicAi.Jobs.JobRequirementOverrides
 
         public override float Suitability(IJobEvaluation worker)
         {
-            return ((IWorkerSkills)worker).Repairing;
+            return worker.Repairing;
         }
     }
 }

@@ -42,7 +42,7 @@ namespace SeltaVel.StrategicAi.Jobs.JobRequirementOverrides
                 return 0;
             }
 
-            double pathCost = pathLength * _ourTeam.ConvertToSingleCost(((IWorkerMovement)worker).MaterialCostPerMeterTravelled) * 1.1;
+            double pathCost = pathLength * _ourTeam.ConvertToSingleCost(worker.MaterialCostPerMeterTravelled) * 1.1;
 
             // A trip that costs nothing always passes fully.
             if (pathCost == 0)

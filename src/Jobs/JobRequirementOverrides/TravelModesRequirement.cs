@@ -24,8 +24,8 @@ namespace SeltaVel.StrategicAi.Jobs.JobRequirementOverrides
 
         public override float Suitability(IJobEvaluation worker)
         {
-            if ((!_mustBeWaterBorne || ((IWaterLandBorne)worker).Waterborne) &&
-                (!_mustBeLandBorne || ((IWaterLandBorne)worker).Landborne))
+            if ((!_mustBeWaterBorne || worker.Waterborne) &&
+                (!_mustBeLandBorne || worker.Landborne))
             {
                 return 1f;
             }

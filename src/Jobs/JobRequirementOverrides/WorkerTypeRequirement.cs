@@ -20,7 +20,7 @@ namespace SeltaVel.StrategicAi.Jobs.JobRequirementOverrides
 
         public override float Suitability(IJobEvaluation worker)
         {
-            if (((IWorkerMovement)worker).WorkerType == _requiredWorkerType)
+            if (worker.WorkerType == _requiredWorkerType)
             {
                 return 1f;
             }

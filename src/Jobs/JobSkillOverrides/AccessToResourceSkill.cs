@@ -43,7 +43,7 @@ namespace SeltaVel.StrategicAi.Jobs.JobSkillOverrides
             if (_resourceType == ResourceType.Material)
             {
                 // 10% buffer
-                pathCost = pathLength * ((IWorkerMovement)worker).MaterialCostPerMeterTravelled * 1.1;
+                pathCost = pathLength * worker.MaterialCostPerMeterTravelled * 1.1;
             }
 
             // An unreachable path gives an infinite cost, which scores zero instead of turning the

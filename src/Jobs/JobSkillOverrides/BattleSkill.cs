@@ -98,7 +98,7 @@ namespace SeltaVel.StrategicAi.Jobs.JobSkillOverrides
             
             foreach (var worker in combatWorkers)
             {
-                _enemyWorkers.Add((ICombatWorker)worker);
+                _enemyWorkers.Add(worker);
                 
                 for (var i = 0; i < worker.CombatForces.Count; i++)
                 {
@@ -131,7 +131,7 @@ namespace SeltaVel.StrategicAi.Jobs.JobSkillOverrides
             foreach (var assessedCombatant in combatWorkersWithHealthFractions)
             {
                 Worker worker = assessedCombatant.Item1;
-                _enemyWorkers.Add((ICombatWorker)worker);
+                _enemyWorkers.Add(worker);
                     
                 for (var i = 0; i < worker.CombatForces.Count; i++)
                 {
@@ -206,7 +206,7 @@ namespace SeltaVel.StrategicAi.Jobs.JobSkillOverrides
 
             // The candidate is added only for the trial simulation and removed from the end again,
             // leaving the list of our workers as it was.
-            _ourWorkers.Add((ICombatWorker)worker);
+            _ourWorkers.Add(worker);
             float effectiveHealthLeftAfterAdd = GetBattleResult();
             _ourWorkers.RemoveAt(_ourWorkers.Count - 1);
 
@@ -235,13 +235,13 @@ namespace SeltaVel.StrategicAi.Jobs.JobSkillOverrides
 
         public void AddSkillFromWorker(IJobEvaluation worker)
         {
-            _ourWorkers.Add((ICombatWorker)worker);
+            _ourWorkers.Add(worker);
             EffectiveHealthLeft = GetBattleResult();
         }
 
         public void RemoveSkillFromWorker(IJobEvaluation worker)
         {
-            _ourWorkers.Remove((ICombatWorker)worker);
+            _ourWorkers.Remove(worker);
             EffectiveHealthLeft = GetBattleResult();
         }
 

@@ -15,7 +15,7 @@ namespace SeltaVel.StrategicAi.Jobs.JobSkillOverrides
 
         public override float Suitability(IJobEvaluation worker)
         {
-            return ((IWorkerSkills)worker).CapturePower;
+            return worker.CapturePower;
         }
     }
 }

@@ -20,7 +20,7 @@ namespace SeltaVel.StrategicAi.Jobs.JobSkillOverrides
 
         public override float Suitability(IJobEvaluation worker)
         {
-            return ((IWorkerSkills)worker).VsFastAndHigh;
+            return worker.VsFastAndHigh;
         }
     }
 }
