@@ -537,7 +537,7 @@ namespace SeltaVel.StrategicAi.Tiles
         {
             // IndexX sits in the low 16 bits and IndexY above them, in the upper 32 bits. For
             // example, (1, 2) gives (1 + (2 << 16)) << 32, plus 2.
-            return ((long) (IndexX + (IndexY << 16)) << 32) + 2;
+            return ((long) (IndexX + (IndexY << 16)) << 32) + (long)OrderSourceIdentifierConstants.Tile;
         }
 
         private TileLink _link = null;
