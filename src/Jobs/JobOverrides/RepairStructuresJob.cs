@@ -284,7 +284,7 @@ namespace SeltaVel.StrategicAi.Jobs.JobOverrides
 				double amount = Math.Min(this._materialsStillNeeded, worker.CargoCapacityMaterial - worker.SpareMaterial - amountReservedByWorker);
 				if (amount > 0.0 && this.Stockpile.MaterialStore.Available > 0.0)
 				{
-					Reservation reservation = this.Stockpile.MaterialStore.MakeOrUpdateReservation(worker, amountReservedByWorker + amount);
+					this.Stockpile.MaterialStore.MakeOrUpdateReservation(worker, amountReservedByWorker + amount);
 				}
 			}
 			// Removing and re-adding the worker refreshes the amount the skill records for it

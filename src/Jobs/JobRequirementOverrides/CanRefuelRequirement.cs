@@ -26,10 +26,9 @@ namespace SeltaVel.StrategicAi.Jobs.JobRequirementOverrides
         public override float Suitability(IJobEvaluation worker)
         {
             double amountNeeded = Math.Max(0, -worker.SpareMaterial);
-            double requirement = amountNeeded;
 
             // A worker with no shortfall does not need refuelling and scores zero.
-            if (requirement == 0)
+            if (amountNeeded == 0)
             {
                 return 0f;
             }
@@ -50,11 +49,9 @@ namespace SeltaVel.StrategicAi.Jobs.JobRequirementOverrides
 
             amountStoreCanSupply = Math.Min(amountStoreCanSupply, amountNeeded);
 
-            double result = amountStoreCanSupply;
-
             // For example, a shortfall of 50 and 25 available after travel scores 0.5; the score
             // can be negative if the stockpile cannot cover the trip.
-            return (float)(result / requirement);
+            return (float)(amountStoreCanSupply / amountNeeded);
         }
     }
 }
