@@ -63,7 +63,7 @@ namespace SeltaVel.StrategicAi.AIWorld.Pathfinding
         /// </summary>
         public long GetSourceIdentifier()
         {
-            return (((long)((this.IndexX + (this.IndexY << 16)) + 0)) << 32) + (long)OrderSourceIdentifierConstants.PathfindingSection;
+            return (((long)(this.IndexX + (this.IndexY << 16))) << 32) + (long)OrderSourceIdentifierConstants.PathfindingSection;
         }
 
         public override string ToString()
