@@ -25,7 +25,7 @@ namespace SeltaVel.StrategicAi.Jobs.Utils
         /// </summary>
         public long GetSourceIdentifier()
         {
-            return ((long)((int)Position.x ^ 31 * (int)Position.y ^ 97 * (int)Position.z) << 32) + 3L;
+            return ((long)((int)Position.x ^ 31 * (int)Position.y ^ 97 * (int)Position.z) << 32) + (long)OrderSourceIdentifierConstants.Position;
         }
     }
 }
